@@ -1,0 +1,12 @@
+namespace LanveTec.ENFramework.Client
+{
+	enum ChangeStatus
+	{
+		Saved,
+		InUse,
+		Locked,
+		ReadOnly = Locked,
+		Grabbed,
+		Changed
+	}
+}

@@ -1,0 +1,6 @@
+using System.Windows.Forms;
+
+namespace LanveTec.ENFramework.Client
+{
+	delegate void ControlClickDelegate(object sender, MouseEventArgs e);
+}

@@ -1,0 +1,9 @@
+using System.Xml;
+
+namespace LanveTec.ENFramework.Client
+{
+	public interface IENCConfigurationObject : IENCollectionObject
+	{
+		void AppendSaveCommand(XmlDocument doc);
+	}
+}

@@ -1,0 +1,8 @@
+namespace LanveTec.ENFramework.Client
+{
+	public interface IENDocumentInsertControl
+	{
+		bool CanInsert();
+		void InsertCommand();
+	}
+}

@@ -1,0 +1,10 @@
+using System.Windows.Forms;
+
+namespace LanveTec.ENFramework.Client
+{
+	public interface IENPickSectionFilter
+	{
+		bool CanPick(ISection section);
+	}
+
+}

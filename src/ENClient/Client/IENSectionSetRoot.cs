@@ -1,0 +1,8 @@
+namespace LanveTec.ENFramework.Client
+{
+	public interface IENSectionSetRoot
+	{
+		bool ReadOnly { get; }
+		string KeySuffix { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace LanveTec.ENFramework.Client
+{
+	public interface IENSectionViewAddin
+	{
+		void ShowingSectionSet(ISectionView sectionView);
+	}
+}

@@ -1,0 +1,10 @@
+using System.Windows.Forms;
+
+namespace LanveTec.ENFramework.Client
+{
+	public interface IENSelectionFieldControl : IENFieldControl
+	{
+		IENObject SelectedObject { get; }
+	}
+
+}

@@ -1,0 +1,8 @@
+namespace LanveTec.ENFramework.Client
+{
+	public interface IFormToolHost
+	{
+		IAddinHosts HostFormTools { get; }
+	}
+
+}

@@ -1,0 +1,7 @@
+namespace LanveTec.ENFramework.Client
+{
+	public interface ISectionCellView
+	{
+		ISectionCell SelectedSectionCell { get;  }
+	}
+}

@@ -1,0 +1,4 @@
+namespace LanveTec.ENFramework.Client
+{
+	delegate void ObjectClickDelegate(object sender, ObjectClickEventArgs e);
+}

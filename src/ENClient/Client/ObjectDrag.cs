@@ -1,0 +1,4 @@
+namespace LanveTec.ENFramework.Client
+{
+	delegate void ObjectDragDelegate(object sender, ObjectDragEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace LanveTec.ENFramework.Client
+{
+	delegate void ObjectSelectedDelegate(object sender, ObjectEventArgs e);
+}

@@ -1,0 +1,9 @@
+namespace LanveTec.ENFramework.Client
+{
+	public enum SectionViewType
+	{
+		None,
+		Tabs,
+		Buttons,
+	}
+}

@@ -1,0 +1,8 @@
+namespace LanveTec.ENFramework.Client
+{
+	public enum ToolType
+	{
+		Default,
+		DropDown = 5,
+	}
+}

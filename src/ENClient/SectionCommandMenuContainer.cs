@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using LanveTec.ENFramework.Service;
+using LanveTec.ENFramework.Controller;
+
+namespace LanveTec.ENFramework.Client
+{
+  /// <summary>
+  /// class used to build tool menus for Commands within a SectionSetView
+  /// </summary>
+  internal class SectionCommandMenuContainer : IMenuContainer
+  {
+    private ToolStripMenuItem mParent;
+    private List<ToolStripMenuItem> mArrayList;
+    private SectionSetView mSectionSetView;
+
+    internal SectionCommandMenuContainer(
+      SectionSetView sectionSetView, 
+      ToolStripMenuItem parent,
+      List<ToolStripMenuItem> arrayList)
+    {
+      mSectionSetView = sectionSetView;
+      mParent = parent;
+      mArrayList = arrayList;
+    }
+
+    private void commandSubMenuItem_Click( 
+      object sender,
+      EventArgs e )
+    {
+      ToolStripMenuItem menuStripToolItem = (ToolStripMenuItem)sender;
+      ToolStripItem menuStrip = (ToolStripItem)menuStripToolItem.Container;
+      ICommand command = (ICommand)menuStrip.Tag;
+      try
+      {
+        mSectionSetView.DoSubcommandTask(command, menuStripToolItem.Name, menuStripToolItem.Enabled, menuStripToolItem.Checked, menuStripToolItem.Tag);
+      }
+      catch (Exception exception)
+      {
+        ErrorReport.Show(exception, menuStripToolItem.Name, mSectionSetView.SectionSet.Connection);
+      }
+    }
+
+    void IMenuContainer.Add(string name, bool isEnabled, bool isChecked, object tag)
+    {
+      ToolStripMenuItem toolMenu = new ToolStripMenuItem(name);
+      toolMenu.Click += new EventHandler(commandSubMenuItem_Click);
+      mParent.Container.Add(toolMenu);
+      toolMenu.Enabled = isEnabled;
+      toolMenu.Checked = isChecked;
+      toolMenu.Tag = tag;
+      mArrayList.Add(toolMenu);
+    }
+
+    void IMenuContainer.AddSeparator()
+    {
+      mParent.Container.Add(new ToolStripSeparator());
+    }
+  }
+}

@@ -1,0 +1,19 @@
+using System.ComponentModel;
+
+namespace LanveTec.ENFramework.Client
+{
+	public class SectionCellCancelEventArgs : CancelEventArgs
+	{
+		public SectionCellCancelEventArgs(ISectionCell sectionCell)
+		{
+			this.sectionCell = sectionCell;
+		}
+
+		public ISectionCell SectionCell
+		{
+			get{return sectionCell;}
+		}
+	
+		ISectionCell sectionCell;
+	}
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace LanveTec.Controls
+{
+	public interface IManagedContainer
+	{
+		IEnumerable<IManagedCollection> GetManagedLists();
+	}
+}

@@ -1,0 +1,8 @@
+namespace LanveTec.Controls
+{
+	public interface IManagedControl
+	{
+		void ValidateData();
+		void Properties();
+	}
+}
