@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Forms;
-using LanveTec.ENFramework.Service;
-using LanveTec.ENFramework.Controller;
 
 namespace LanveTec.ENFramework.Client
 {

@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Net;
 
-using LanveTec.ENServer;
 
 
 

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using LanveTec.ENFramework.Service;
 
 namespace LanveTec.ENFramework.Client
 {

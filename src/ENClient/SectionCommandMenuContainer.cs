@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using LanveTec.ENFramework.Service;
-using LanveTec.ENFramework.Controller;
 
 namespace LanveTec.ENFramework.Client
 {

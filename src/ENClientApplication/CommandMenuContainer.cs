@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
+using ENClient = LanveTec.ENFramework.Client;
+
 namespace LanveTec.ENFramework.Client
 {
 	internal class CommandMenuContainer : IMenuContainer

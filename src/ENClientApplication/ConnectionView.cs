@@ -6,6 +6,8 @@ using System.Security;
 using System.Runtime.InteropServices;
 using System.Text;
 
+using ENClient = LanveTec.ENFramework.Client;
+
 namespace LanveTec.ENFramework.Client
 {
 	public partial class ConnectionView : System.Windows.Forms.UserControl, ICollectionView, ISectionView, ISectionCellView

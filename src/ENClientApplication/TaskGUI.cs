@@ -1,5 +1,7 @@
 using System.Windows.Forms;
 
+using ENClient = LanveTec.ENFramework.Client;
+
 namespace LanveTec.ENFramework.Client
 {
 	class TaskGUI

@@ -1,7 +1,6 @@
 using System.Xml;
 using LanveTec.ENFramework;
 using LanveTec.ENFramework.Server;
-using LanveTec.ENFramework.Utility;
 
 namespace LanveTec.ENFramework.Client
 {

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using LanveTec.ENFramework;
-using LanveTec.ENFramework.Utility;
 using LanveTec.ENFramework.Server;
 using LanveTec.Controls;
 
@@ -133,7 +132,7 @@ namespace LanveTec.ENFramework.Client
 
 		#region Events
 
-		public event EventHandler<ENFramework.SectionCellHandledEventArgs> DoubleClick;
+		public event EventHandler<SectionCellHandledEventArgs> DoubleClick;
 
 		public event EventHandler<SectionCellEventArgs> EnterFocus;
 
@@ -385,12 +384,12 @@ namespace LanveTec.ENFramework.Client
 
 		public bool ProcessDoubleClick(object sender, ISectionCell sectionCell)
 		{
-			ENFramework.SectionCellHandledEventArgs args = new ENFramework.SectionCellHandledEventArgs(sectionCell);
+			SectionCellHandledEventArgs args = new SectionCellHandledEventArgs(sectionCell);
 			OnDoubleClick(sender, args);
 			return args.Handled;
 		}
 
-		internal void OnDoubleClick(object sender, ENFramework.SectionCellHandledEventArgs e)
+		internal void OnDoubleClick(object sender, SectionCellHandledEventArgs e)
 		{
 			if (this.DoubleClick != null)
 				this.DoubleClick(sender, e);

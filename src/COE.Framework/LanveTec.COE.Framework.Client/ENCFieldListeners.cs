@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using LanveTec.ENFramework;
-using LanveTec.ENFramework.Utility;
 using LanveTec.ENFramework.Server;
 using LanveTec.Controls;
 

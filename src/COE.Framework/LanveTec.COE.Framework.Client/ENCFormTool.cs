@@ -4,7 +4,6 @@ using System.Xml;
 using System.Drawing;
 using System.Windows.Forms;
 using LanveTec.ENFramework;
-using LanveTec.ENFramework.Utility;
 using System.Collections.Generic;
 using LanveTec.Controls;
 

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using LanveTec.ENFramework;
-using LanveTec.ENFramework.QueryTranslator;
 
 namespace LanveTec.ENFramework.Client
 {

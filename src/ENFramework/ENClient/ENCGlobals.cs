@@ -1,12 +1,10 @@
 using System;
 using System.Xml;
 using System.Collections;
-using LanveTec.ENFramework.Xml;
 using System.Collections.Generic;
 
 using System.Windows.Forms;
 
-using LanveTec.ENFramework.Controller;
 namespace LanveTec.ENFramework.Client
 {
   /// <summary>

@@ -2,8 +2,6 @@ using System;
 using System.Xml;
 using System.Collections;
 using System.Collections.Generic;
-using LanveTec.ENFramework.Xml;
-using LanveTec.ENFramework.Controller;
 namespace LanveTec.ENFramework.Client
 {
   /// <summary>

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using LanveTec.ENFramework;
 using LanveTec.ENController;
-using LanveTec.ENFramework.ComponentModel;
 
 namespace LanveTec.ENFramework.Client
 {

@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using LanveTec.ENFramework;
 using LanveTec.Controls;
-using LanveTec.ENFramework.Addins;
 #if DESIGN
 namespace LanveTec.ENFramework.Design
 #else

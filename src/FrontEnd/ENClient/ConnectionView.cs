@@ -6,7 +6,7 @@ using System.Drawing;
 using System.Timers;
 using System.Windows.Forms;
 using System.Xml;
-using ENClient.Properties;
+using LanveTec.ENFramework.Client.Properties;
 
 namespace LanveTec.ENFramework.Client
 {	
@@ -226,7 +226,5 @@ namespace LanveTec.ENFramework.Client
         private System.Windows.Forms.StatusStrip mStatusStrip;
         private System.Windows.Forms.ToolStripStatusLabel mStatusLabel;
 
-        private XmlElement oldPath;
-		private Key oldRootKey;
 	}
 }

@@ -4,21 +4,15 @@ using System.Windows.Forms;
 using System.Web.Services.Protocols;
 
 using LanveTec.ENFramework;
-using LanveTec.ENFramework.Client.Helpers;
 using System.Collections.Generic;
 
-using LanveTec.ENFramework.Security;
 using System.Xml;
 
 using LanveTec.ENFramework.Client.TransitionProcessors.TransitionSection;
 using Logger = LanveTec.ENFramework.Configuration.Logger;
 using System.Security.Principal;
 using System.Security;
-using LanveTec.ENFramework.Client.CSLA;
 #region using LanveTec.ENFramework.Client
-using LanveTec.ENFramework.Client.CEPic;
-using LanveTec.ENFramework.Client.CESketch;
-using LanveTec.ENFramework.Client.CEResult;
 #endregion
 
 namespace LanveTec.ENFramework.Client

@@ -13,10 +13,8 @@ using System.Xml;
 using LanveTec.ENFramework;
 namespace LanveTec.ENFramework.Client
 {
-	internal delegate void ObjectSelectedDelegate(object sender, ObjectEventArgs e);
 	
 	
-	internal delegate void ObjectDragDelegate(object sender, ObjectDragEventArgs e);
 
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 
 using LanveTec.ENFramework.Configuration;
-using LanveTec.ENFramework.EnumGen;
 
 namespace LanveTec.ENFramework.Client
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.Security;
-using LanveTec.ENFramework.Serialization;
 
 namespace LanveTec.ENFramework.Client
 {

@@ -1,6 +1,5 @@
 using LanveTec.Controls;
 using LanveTec.ENFramework;
-using LanveTec.ENFramework.EntityAssembly;
 using System.Xml;
 
 namespace LanveTec.ENFramework.Client

@@ -1,5 +1,4 @@
 using LanveTec.Controls;
-using LanveTec.ENFramework.EntityAssembly;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

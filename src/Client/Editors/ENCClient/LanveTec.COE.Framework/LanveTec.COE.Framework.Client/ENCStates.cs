@@ -3,7 +3,6 @@ using System.Xml;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using LanveTec.ENFramework;
-using LanveTec.ENFramework.Utility;
 using LanveTec.ENFramework.Server;
 using LanveTec.Controls;
 
