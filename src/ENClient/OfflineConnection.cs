@@ -2654,7 +2654,7 @@ namespace LanveTec.ENFramework.Client
 
         #region PersonFieldConfig
 
-        public string GetPersonFieldConfig(Schema.IField field)
+        public string GetPersonFieldConfig(IField field)
         {
             XmlElement personFieldConfigElement = LoadPersonFieldConfig();
             XmlElement personFieldElement = (XmlElement) personFieldConfigElement.SelectSingleNode(string.Format("personField[@key=\"{0}\"]", ((IENKeyedObject)field).Key.Value));
@@ -2669,7 +2669,7 @@ namespace LanveTec.ENFramework.Client
             }
         }
 
-        public void MirrorPersonFieldConfig(Schema.IField field, string config)
+        public void MirrorPersonFieldConfig(IField field, string config)
         {
             XmlElement personFieldConfigElement = LoadPersonFieldConfig();
             XmlElement personFieldElement = (XmlElement)personFieldConfigElement.SelectSingleNode(string.Format("personField[@key=\"{0}\"]", ((IENKeyedObject) field).Key.Value));

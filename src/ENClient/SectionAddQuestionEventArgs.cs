@@ -6,7 +6,7 @@ namespace LanveTec.ENFramework.Client
 	/// <summary>
 	/// Asks whether a section with the given configuration may be added to a container.
 	/// </summary>
-	public class SectionAddQuestionEventArgs : System.Windows.Forms.QuestionEventArgs
+	public class SectionAddQuestionEventArgs : QuestionEventArgs
 	{
 		/// <summary>
 		/// The container the section is to be added to.

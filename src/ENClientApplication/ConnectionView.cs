@@ -82,7 +82,7 @@ namespace LanveTec.ENFramework.Client
 				}
 				catch (Exception ex)
 				{
-					ErrorReport.Show( ex, "Error Importing Into " + ((ENClient.IENObject)mCollectionsView.SelectedObject).Description(ENObject.DescriptionUsages.MenuText), mConnection);
+					ErrorReport.Show( ex, "Error Importing Into " + ((ENClient.IENObject)mCollectionsView.SelectedObject).Description(DescriptionUsages.MenuText), mConnection);
 				}
 
 			}
@@ -100,7 +100,7 @@ namespace LanveTec.ENFramework.Client
 				}
 				catch (Exception ex)
 				{
-					ErrorReport.Show( ex, "Error Importing Relationships Into " + ((ENClient.IENObject)mCollectionsView.SelectedObject).Description(ENObject.DescriptionUsages.MenuText), mConnection);
+					ErrorReport.Show( ex, "Error Importing Relationships Into " + ((ENClient.IENObject)mCollectionsView.SelectedObject).Description(DescriptionUsages.MenuText), mConnection);
 				}
 			}
 		}
@@ -117,7 +117,7 @@ namespace LanveTec.ENFramework.Client
 				}
 				catch (Exception ex)
 				{
-					ErrorReport.Show( ex, "Error Exporting " + ((ENClient.IENObject)mCollectionsView.SelectedObject).Description(ENObject.DescriptionUsages.MenuText), mConnection);
+					ErrorReport.Show( ex, "Error Exporting " + ((ENClient.IENObject)mCollectionsView.SelectedObject).Description(DescriptionUsages.MenuText), mConnection);
 				}
 				finally
 				{

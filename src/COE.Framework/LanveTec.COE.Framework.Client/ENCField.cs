@@ -9,7 +9,7 @@ using LanveTec.Controls;
 
 namespace LanveTec.ENFramework.Client
 {
-	public sealed class ENCField : ENCConfigurationObject, IField, LanveTec.Controls.IManagedObject, LanveTec.Controls.IManagedContainer, IDisposable
+	public sealed class ENCField : ENCConfigurationObject, IField, IAddinHost, IAddinHostContainer, LanveTec.Controls.IManagedObject, LanveTec.Controls.IManagedContainer, IDisposable
 	{
 		private Key mFieldTypeKey;
 		private ENCFieldType mFieldType;

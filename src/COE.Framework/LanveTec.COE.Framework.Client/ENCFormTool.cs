@@ -48,14 +48,14 @@ namespace LanveTec.ENFramework.Client
 			IAddinHosts tools,
 			XmlElement contents) :
 			base(connection, contents, container, tools,
-			ENFramework.Utility.NonNull.NonNullString(contents.GetAttribute(implementationAttributeName)))
+			NonNull.NonNullString(contents.GetAttribute(implementationAttributeName)))
 		{
 			if (implementationAttributeName == null)
 			{
 				throw new ArgumentNullException("implementationAttributeName");
 			}
-			this.mEnabledIcon = ENFramework.Utility.NonNull.NonNullString(contents.GetAttribute("enabledIcon"));
-			this.mDisabledIcon = ENFramework.Utility.NonNull.NonNullString(contents.GetAttribute("disabledIcon"));
+			this.mEnabledIcon = NonNull.NonNullString(contents.GetAttribute("enabledIcon"));
+			this.mDisabledIcon = NonNull.NonNullString(contents.GetAttribute("disabledIcon"));
 			this.implementationAttributeName = implementationAttributeName;
 		}
 

@@ -3,7 +3,7 @@ using System.Xml;
 
 namespace LanveTec.ENFramework.Client
 {
-	internal sealed class ENCTransitionListeners : ENCAddinHosts, IAddinHosts
+	internal sealed class ENCTransitionListeners : ENCAddinHosts, IAddinHosts, LanveTec.Controls.IManagedCollection
 	{
 		#region Constructors
 

@@ -125,7 +125,7 @@ namespace LanveTec.ENFramework.Client
 			if (mCurrentObject != null)
 			{
 				string theNewName = mNameTextBox.Text.Trim();
-				bool NameChanged = ((IENObject)mCurrentObject).Name != theNewName && theNewName.Length > 0;
+				bool NameChanged = ((IENNamedObject)mCurrentObject).Name != theNewName && theNewName.Length > 0;
 
 				if (NameChanged && mObjects.ContainsName(theNewName))
 					throw new FrameworkException(

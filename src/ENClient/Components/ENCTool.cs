@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Windows.Forms;
 using LanveTec.ENFramework;
-using DE = LanveTec.ENFramework.DataElement;
 
 namespace LanveTec.ENFramework.Client
 {

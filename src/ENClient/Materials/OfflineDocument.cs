@@ -109,7 +109,7 @@ namespace LanveTec.ENFramework.Client
 			return false;
 		}
 
-		System.Collections.ICollection IENSectionContainer.Collection
+		ICollection IENSectionContainer.Collection
 		{
 			get { return null; }
 		}

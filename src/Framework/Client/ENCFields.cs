@@ -7,7 +7,7 @@ using LanveTec.ENFramework;
 
 namespace LanveTec.ENFramework.Client
 {
-	internal sealed class ENCFields : ENCObjectCollection<IField>, IFields
+	internal sealed class ENCFields : ENCObjectCollection<IField>, IFields, LanveTec.Controls.IManagedCollection
 	{
 		private ISectionConfiguration mSectionType;
 

@@ -12,7 +12,7 @@ namespace LanveTec.ENFramework.Client
 	/// This is the ENClient version of an ENFramework transition type, including one that populates a
 	/// representation of a real world transition type described in XML.
 	/// </summary>
-	public sealed class ENCTransitionType : ENCConfigurationObject, ITransitionType
+	public sealed class ENCTransitionType : ENCConfigurationObject, ITransitionType, LanveTec.Controls.IManagedContainer, LanveTec.Controls.IManagedObject, IAddinHostContainer
 	{
 		private ENCState mSourceState;
 		private ENCState mTargetState;

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 
 using System.Xml;
 
-using LanveTec.ENFramework.Client.TransitionProcessors.TransitionSection;
 using Logger = LanveTec.ENFramework.Configuration.Logger;
 using System.Security.Principal;
 using System.Security;

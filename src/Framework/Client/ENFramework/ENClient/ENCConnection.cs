@@ -2424,7 +2424,7 @@ namespace LanveTec.ENFramework.Client
 			{
 				throw new ArgumentException(string.Format("the add-in implementation for the field \"{0}\" can not be instantiated", ((IENNamedObject)field).Name));
 			}
-			Type newType = ((ENCFieldType)field.Tag).EditType;
+			Type newType = field.Tag.EditType;
 			if (newType == null)
 			{
 				throw new ArgumentException(string.Format("the edit type of the field \"{0}\" is null", ((IENNamedObject)field).Name));

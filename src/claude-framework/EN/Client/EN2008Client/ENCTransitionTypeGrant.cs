@@ -126,7 +126,7 @@ namespace LanveTec.ENFramework.Client
 				path = this.TransitionType.SourceState.Name + " " + this.TransitionType.SourceState.CollectionType.Name + " " + this.TransitionType.Name;
 			else
 				path = this.TransitionType.Name + " " + this.TransitionType.SourceState.Name + " " + this.TransitionType.SourceState.CollectionType.Name;
-			if (((int)flags & (int)ENObject.DescriptionUsages.NoPath) == (int)ENObject.DescriptionUsages.NoPath)
+			if (((int)flags & (int)DescriptionUsages.NoPath) == (int)DescriptionUsages.NoPath)
 				return path;
 			else
 				return path + " within " + this.Container.Description(flags);

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using LanveTec.ENFramework.Client;
+
+namespace LanveTec.ENFramework
+{
+	public interface IAddinHostContainer
+	{
+		string Description();
+		string Description(DescriptionUsages flags);
+		ICollection Collection { get; }
+	}
+}

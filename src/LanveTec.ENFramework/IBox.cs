@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using LanveTec.ENFramework.Client;
+
+namespace LanveTec.ENFramework
+{
+	public interface IBox
+	{
+		IBoxes Children { get; }
+		IField Field { get; }
+	}
+}

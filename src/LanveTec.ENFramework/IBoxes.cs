@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using LanveTec.ENFramework.Client;
+
+namespace LanveTec.ENFramework
+{
+	public interface IBoxes
+	{
+		IENObject Resolve(string toType, XmlNode whoseNode);
+	}
+}

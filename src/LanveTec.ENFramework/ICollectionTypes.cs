@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using LanveTec.ENFramework.Client;
+
+namespace LanveTec.ENFramework
+{
+	public interface ICollectionTypes : IEnumerable<ICollectionType>
+	{
+		ICollectionType UserConfigurationCollectionType { get; }
+		ICollectionType OfflineCollectionType { get; }
+		IENObject Resolve(string toType, XmlNode whoseNode);
+		bool ContainsName(string name);
+	}
+}

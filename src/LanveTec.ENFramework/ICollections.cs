@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using LanveTec.ENFramework.Client;
+
+namespace LanveTec.ENFramework
+{
+	public interface ICollections
+	{
+		bool ContainsKey(Key key);
+		bool IsCached(Key key);
+		bool IsCached(int index);
+		bool IsCached(XmlElement element);
+	}
+}

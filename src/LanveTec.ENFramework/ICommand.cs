@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+
+namespace LanveTec.ENFramework.Client
+{
+	public interface ICommand
+	{
+		XmlElement AppendData(XmlElement rootNode, string depth);
+	}
+}

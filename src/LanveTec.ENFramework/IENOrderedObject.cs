@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using LanveTec.ENFramework.Client;
+
+namespace LanveTec.ENFramework
+{
+	public interface IENOrderedObject : IENKeyedObject
+	{
+		void IncrementPosition(int delta);
+		int Index { get; }
+	}
+}

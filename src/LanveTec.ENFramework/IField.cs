@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using LanveTec.ENFramework.Client;
+
+namespace LanveTec.ENFramework
+{
+	public interface IField : IENNamedKeyedObject
+	{
+		IENField Tag { get; }
+		IAddinHosts FieldListeners { get; }
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using LanveTec.ENFramework.Client;
+
+namespace LanveTec.ENFramework
+{
+	public interface IOrderedObjectCollection<T>
+	{
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using LanveTec.ENFramework.Client;
+
+namespace LanveTec.ENFramework
+{
+	public interface IPerson
+	{
+		Key Key { get; }
+		string UserName { get; set; }
+	}
+}

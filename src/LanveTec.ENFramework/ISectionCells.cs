@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using LanveTec.ENFramework.Client;
+
+namespace LanveTec.ENFramework
+{
+	public interface ISectionCells : IEnumerable<ISectionCell>
+	{
+		int Count { get; }
+	}
+}

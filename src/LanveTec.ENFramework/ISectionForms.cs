@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using LanveTec.ENFramework.Client;
+
+namespace LanveTec.ENFramework
+{
+	public interface ISectionForms
+	{
+		IENObject Resolve(string toType, XmlNode whoseNode);
+	}
+}

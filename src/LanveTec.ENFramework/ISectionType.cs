@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using LanveTec.ENFramework.Client;
+
+namespace LanveTec.ENFramework
+{
+	public interface ISectionType : ICollection
+	{
+		ISectionSet SectionSet { get; }
+		bool IsViewable { get; }
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using LanveTec.ENFramework.Client;
+
+namespace LanveTec.ENFramework
+{
+	public interface ISectionTypes : IEnumerable<ISectionType>
+	{
+		bool TryGet(string name, out ISectionType result);
+		IENObject Resolve(string toType, XmlNode whoseNode);
+		bool ContainsName(string name);
+	}
+}
