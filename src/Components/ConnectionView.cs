@@ -289,7 +289,7 @@ namespace LanveTec.ENFramework.Client {
 						}
 					}
 					ValidateControls();
-					if (de != null) { de(this, new EventArgs()); }
+					if (MenusValidated != null) { MenusValidated(this, new EventArgs()); }
 				}
 			}
 		}

@@ -77,8 +77,8 @@ namespace LanveTec.ENFramework.Client
                 if (mToolStripContainer.TopToolStripPanelVisible != value)
                 {
                     mToolStripContainer.TopToolStripPanelVisible = value;
-                    if (dh != null)
-                        dh(this, EventArgs.Empty);
+                    if (ToolBarVisibleChanged != null)
+                        ToolBarVisibleChanged(this, EventArgs.Empty);
                 }
             }
         }
@@ -242,8 +242,8 @@ namespace LanveTec.ENFramework.Client
             {
                 mHistoryView.SelectedAction = SelectedCollection.Actions[SelectedCollection.Actions.Count - 1];
             }
-            if (dg != null)
-                dg(this, EventArgs.Empty);
+            if (HistoryVisibleChanged != null)
+                HistoryVisibleChanged(this, EventArgs.Empty);
             if (!HistoryVisible && mShowSections && SelectedCollection != null && mENSectionCtl.SectionSet != ((IENSectionSetHost)SelectedCollection).SectionSet)
             {
                 ShowNodeContents(SelectedCollection, null);
@@ -289,8 +289,8 @@ namespace LanveTec.ENFramework.Client
                 {
                     mSplitContainer.Panel1Collapsed = !value;
                     showCollectionsButton.Checked = value;
-                    if (df != null)
-                        df(this, EventArgs.Empty);
+                    if (CollectionsVisibleChanged != null)
+                        CollectionsVisibleChanged(this, EventArgs.Empty);
                 }
             }
         }
@@ -560,8 +560,8 @@ namespace LanveTec.ENFramework.Client
         {
             if (!mShowSections)
             {
-                if (dd != null)
-                    dd(this, EventArgs.Empty);
+                if (SelectionChanged != null)
+                    SelectionChanged(this, EventArgs.Empty);
                 return;
             }
             ICollection col;
@@ -643,8 +643,8 @@ namespace LanveTec.ENFramework.Client
                 {
                     mENSectionCtl.ShowContents(mdef, readOnlyCollectionContents, path, refresh);
                 }
-                if (dd != null)
-                    dd(this, EventArgs.Empty);
+                if (SelectionChanged != null)
+                    SelectionChanged(this, EventArgs.Empty);
             }
             else
             {

@@ -182,7 +182,7 @@ namespace LanveTec.ENFramework.Client {
         {
             XmlCommand.DeleteObject(oldObject, null, this.mConnection);
             mDictionary.Remove(oldObject.Name);
-            mKeyDictionary.Remove(((IENRootObject)oldObject).Key);
+            mKeyDictionary.Remove(((IENKeyedObject)oldObject).Key);
         }
 
         #endregion

@@ -982,7 +982,7 @@ namespace LanveTec.ENFramework.Client
             personNode.SetAttribute("key", personElement.GetAttribute("key"));
             personNode.SetAttribute("loginID", personElement.GetAttribute("loginID"));
             personNode.SetAttribute("isAdministrator", XmlConvert.ToString(false));
-            ENCPerson person = mConnection.People[personNode];
+            ENCPerson person = (ENCPerson)((ENCPeople)mConnection.People)[personNode];
             return person.Key;
         }
 

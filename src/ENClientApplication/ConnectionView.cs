@@ -223,7 +223,7 @@ namespace LanveTec.ENFramework.Client
 			{
 				try
 				{
-					this.CopyPath(mCollectionsView.SelectedCollection);
+					CopyPath(mCollectionsView.SelectedCollection);
 				}
 				catch (Exception ex)
 				{

@@ -936,8 +936,8 @@ namespace LanveTec.ENFramework.Client {
             InvalidateMenus();
             ValidateRestoreChangesMenu();
 
-            if (dd != null) {
-                dd(this, new EventArgs());
+            if (SelectionChanged != null) {
+                SelectionChanged(this, new EventArgs());
             }
         }
 

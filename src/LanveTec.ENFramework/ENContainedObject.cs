@@ -1,6 +1,6 @@
 using System.Xml;
 
-namespace LanveTec.ENFramework
+namespace LanveTec.ENFramework.Client
 {
 	/// <summary>
 	/// A keyed object without a name of its own that belongs to a container.

@@ -1,6 +1,6 @@
 using System.Xml;
 
-namespace LanveTec.ENFramework
+namespace LanveTec.ENFramework.Client
 {
 	/// <summary>
 	/// The base of the client's keyed and named objects: it holds the connection, key, name

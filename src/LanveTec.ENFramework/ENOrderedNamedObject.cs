@@ -1,6 +1,6 @@
 using System.Xml;
 
-namespace LanveTec.ENFramework
+namespace LanveTec.ENFramework.Client
 {
 	/// <summary>
 	/// A named object that stands at a position within its container.

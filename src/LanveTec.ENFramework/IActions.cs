@@ -5,8 +5,7 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface IActions
+	public interface IActions : IOrderedObjectCollection<IAction>
 	{
-		int Count { get; set; }
 	}
 }

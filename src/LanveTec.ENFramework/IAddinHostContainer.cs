@@ -5,7 +5,7 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface IAddinHostContainer
+	public interface IAddinHostContainer : IENKeyedObject
 	{
 		string Description();
 		string Description(DescriptionUsages flags);

@@ -5,7 +5,7 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface IAddinHosts
+	public interface IAddinHosts : IEnumerable<IAddinHost>
 	{
 		IENObject Resolve(string toType, XmlNode whoseNode);
 	}

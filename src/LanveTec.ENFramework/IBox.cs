@@ -5,9 +5,10 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface IBox
+	public interface IBox : IENOrderedObject
 	{
 		IBoxes Children { get; }
 		IField Field { get; }
+		BoxOrientation Orientation { get; }
 	}
 }

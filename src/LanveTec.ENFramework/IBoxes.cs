@@ -5,8 +5,9 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface IBoxes
+	public interface IBoxes : IEnumerable<IBox>
 	{
 		IENObject Resolve(string toType, XmlNode whoseNode);
+		int Count { get; }
 	}
 }

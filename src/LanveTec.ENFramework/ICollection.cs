@@ -4,7 +4,7 @@ using System.Xml;
 
 namespace LanveTec.ENFramework.Client
 {
-	public interface ICollection : IENNamedKeyedObject
+	public interface ICollection : IENNamedKeyedObject, IENSectionContainer, IENSectionSetRoot
 	{
 		int MaxAutosaveInterval { get; set; }
 		bool CanDelete(IReference reference);

@@ -5,7 +5,7 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface ICollectionContentType
+	public interface ICollectionContentType : IENNamedKeyedObject
 	{
 		bool IsTemplateTarget { get; set; }
 		ICollectionType TargetType { get; }

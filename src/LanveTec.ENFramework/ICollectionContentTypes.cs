@@ -5,7 +5,7 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface ICollectionContentTypes
+	public interface ICollectionContentTypes : IEnumerable<ICollectionContentType>
 	{
 	}
 }

@@ -5,7 +5,7 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface ICollections
+	public interface ICollections : IOrderedObjectCollection<ICollection>
 	{
 		bool ContainsKey(Key key);
 		bool IsCached(Key key);

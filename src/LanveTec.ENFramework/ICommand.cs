@@ -4,7 +4,7 @@ using System.Xml;
 
 namespace LanveTec.ENFramework.Client
 {
-	public interface ICommand
+	public interface ICommand : IAddinHostContainer
 	{
 		XmlElement AppendData(XmlElement rootNode, string depth);
 	}

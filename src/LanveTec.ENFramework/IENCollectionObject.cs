@@ -4,7 +4,7 @@ using System.Xml;
 
 namespace LanveTec.ENFramework.Client
 {
-	public interface IENCollectionObject
+	public interface IENCollectionObject : IENObject
 	{
 		void OnSaved(XmlElement resultParent);
 	}

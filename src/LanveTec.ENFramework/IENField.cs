@@ -5,8 +5,9 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface IENField
+	public interface IENField : IENAddin, IENObject
 	{
 		Type EditType { get; }
+		IENSectionCellObject CreateSectionCellObject(ISectionCell sectionCell, XmlElement contents);
 	}
 }

@@ -8,6 +8,6 @@ namespace LanveTec.ENFramework
 	public interface IENOrderedObject : IENKeyedObject
 	{
 		void IncrementPosition(int delta);
-		int Index { get; }
+		int Index { get; set; }
 	}
 }

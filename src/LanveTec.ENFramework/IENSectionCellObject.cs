@@ -9,5 +9,7 @@ namespace LanveTec.ENFramework
 	{
 		ISectionCell SectionCell { get; }
 		ISectionSet SectionSet { get; }
+		bool Saved { get; set; }
+		void AppendSaveCommand(XmlDocument doc);
 	}
 }

@@ -5,7 +5,7 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface IField : IENNamedKeyedObject
+	public interface IField : IENNamedKeyedObject, IENContainer
 	{
 		IENField Tag { get; }
 		IAddinHosts FieldListeners { get; }

@@ -5,9 +5,7 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface IFields
+	public interface IFields : IOrderedObjectCollection<IField>, INamedCollection<IField>
 	{
-		int Count { get; set; }
-		bool ContainsName(string name);
 	}
 }

@@ -5,7 +5,7 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface IFormTool : IENNamedKeyedObject
+	public interface IFormTool : IENNamedKeyedObject, ICommand
 	{
 		XmlElement AppendData(XmlElement rootNode, string depth);
 	}

@@ -5,7 +5,8 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface IOrderedObjectCollection<T>
+	public interface IOrderedObjectCollection<T> : IObjectCollection<T>
 	{
+		T this[int index] { get; }
 	}
 }

@@ -8,5 +8,6 @@ namespace LanveTec.ENFramework
 	public interface IPeople
 	{
 		Key GetKeyByUserName(string userName);
+		IPerson this[Key key] { get; }
 	}
 }

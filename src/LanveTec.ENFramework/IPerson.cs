@@ -5,9 +5,10 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface IPerson
+	public interface IPerson : IENNamedKeyedObject
 	{
 		Key Key { get; }
 		string UserName { get; set; }
+		ICollection HomeCollection { get; }
 	}
 }

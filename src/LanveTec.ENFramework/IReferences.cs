@@ -8,5 +8,7 @@ namespace LanveTec.ENFramework
 	public interface IReferences
 	{
 		bool IsCached(Key key);
+		IReference this[Key key] { get; }
+		IReference this[XmlElement element] { get; }
 	}
 }

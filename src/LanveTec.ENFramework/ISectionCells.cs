@@ -7,6 +7,7 @@ namespace LanveTec.ENFramework
 {
 	public interface ISectionCells : IEnumerable<ISectionCell>
 	{
+		ISectionCell this[IField field] { get; }
 		int Count { get; }
 	}
 }

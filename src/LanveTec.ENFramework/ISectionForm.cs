@@ -5,8 +5,9 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface ISectionForm
+	public interface ISectionForm : IENOrderedObject
 	{
+		IField ImageField { get; }
 		ISectionConfiguration SectionConfiguration { get; }
 		IBox RootBox { get; }
 	}

@@ -5,8 +5,9 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface ISectionForms
+	public interface ISectionForms : IEnumerable<ISectionForm>
 	{
+		ISectionForm this[int index] { get; }
 		IENObject Resolve(string toType, XmlNode whoseNode);
 	}
 }

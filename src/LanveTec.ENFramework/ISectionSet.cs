@@ -5,11 +5,10 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface ISectionSet : IENContentObject
+	public interface ISectionSet : IENContentObject, IOrderedObjectCollection<ISection>, INamedCollection<ISection>
 	{
 		ISection VersionSection(ISection section, IAction action);
 		bool Saved { get; set; }
-		int Count { get; set; }
 		void SetData(string format, object contents);
 		IENSectionContainer Container { get; }
 		ICollection Collection { get; }

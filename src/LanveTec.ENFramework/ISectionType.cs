@@ -5,7 +5,7 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface ISectionType : ICollection
+	public interface ISectionType : ICollection, ISectionConfiguration
 	{
 		ISectionSet SectionSet { get; }
 		bool IsViewable { get; }

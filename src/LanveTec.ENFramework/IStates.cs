@@ -5,10 +5,9 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface IStates
+	public interface IStates : IOrderedObjectCollection<IState>, INamedCollection<IState>
 	{
 		ITransitionType GetTransitionType(Key key);
 		ITransitionType GetTransitionType(string name);
-		int Count { get; set; }
 	}
 }

@@ -5,7 +5,7 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface ITransitionType : IENNamedKeyedObject
+	public interface ITransitionType : IENNamedKeyedObject, IENOrderedObject
 	{
 		IState TargetState { get; }
 		XmlElement AppendData(XmlElement rootNode, string depth);

@@ -8,7 +8,7 @@ namespace LanveTec.ENFramework.Client
 {
 	internal class ENCCommandListener :
 		ENCAddinHost,
-		LanveTec.Controls.IManagedObject
+		LanveTec.Controls.IManagedObject, IENRootObject
 	{
 		internal ENCCommandListener(IAddinHostContainer container, ENCAddinHosts hosts, ICollection collection, XmlElement contents) :
 			base(hosts.Connection, container, hosts, collection, new Key(contents.GetAttribute("key")),

@@ -4,5 +4,6 @@ namespace LanveTec.ENFramework.Client
 	{
 		Default,
 		DropDown = 5,
+		ButtonOnly,
 	}
 }

@@ -94,7 +94,7 @@ namespace LanveTec.ENFramework.Client
 						throw new CancelReconnectException();
 					try
 					{
-						resultCommands = service.DoCommands(connection.Session == null ? null : connection.Session.Key.ToString(), configPath, BiasedDate.CurrentTimeZoneBias, logMode, (XmlElement)commandList[0].ParentNode);
+						resultCommands = service.DoCommands(connection.Session == null ? null : connection.Session.Key.ToString(), configPath, BiasedDate.CurrentTimeZoneBias, (LogMode)logMode, (XmlElement)commandList[0].ParentNode);
 						return resultCommands.SelectNodes("*");
 					}
 					catch (System.Web.Services.Protocols.SoapException sex)
@@ -196,7 +196,7 @@ namespace LanveTec.ENFramework.Client
 				try
 				{
 					string encryptedPassword = this.GetEncryptedPassword(password);
-					sessionElem = service.Open(configPath, userName, encryptedPassword, BiasedDate.CurrentTimeZoneBias, logMode, validateVersion);
+					sessionElem = service.Open(configPath, userName, encryptedPassword, BiasedDate.CurrentTimeZoneBias, (LogMode)logMode, validateVersion);
 				}
 				catch (System.Web.Services.Protocols.SoapException sex)
 				{

@@ -789,7 +789,7 @@ namespace LanveTec.ENFramework.Client
         = new Dictionary<Key, Reconciliation>();
 
       sWhile = "caching section types, collection types and collections";
-      XmlNode offlineNode = initializeResultElement;
+      XmlElement offlineNode = initializeResultElement;
       if (mConnection.OfflineConnection != null)
       {
         mConnection.OfflineConnection.DeleteObsoleteReferences(offlineNode);

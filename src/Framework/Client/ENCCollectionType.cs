@@ -14,7 +14,7 @@ namespace LanveTec.ENFramework.Design
 namespace LanveTec.ENFramework.Client
 #endif
 {
-	public sealed class ENCCollectionType : ENCCollection, ICollectionType, LanveTec.Controls.IManagedContainer, LanveTec.Controls.IManagedObject, IENCConfigurationObject, IAddinHostContainer
+	public sealed class ENCCollectionType : ENCCollection, ICollectionType, IConfigurationCollection, LanveTec.Controls.IManagedContainer, LanveTec.Controls.IManagedObject, IENCConfigurationObject, IAddinHostContainer
 	{
 		private string mPluralName = null;
 		private string mIconName = null;

@@ -92,6 +92,7 @@ namespace LanveTec.ENFramework.Client
 		public event EventHandler CollectionsVisibleChanged;
 		public event EventHandler HistoryVisibleChanged;
 		public event EventHandler ToolBarVisibleChanged;
+		public event EventHandler PathChanged;
         #endregion
 
 		#region Entity Handlers

@@ -931,7 +931,7 @@ namespace LanveTec.ENFramework.Client
 					SelectedNode = node;
 					node.EnsureVisible();
 					Application.DoEvents();
-					if(beginEdit && (((ENCConnection)Connection).LogModes & LoggingModes.MessageDialog) != LoggingModes.MessageDialog)
+					if(beginEdit && (((ENCConnection)Connection).LogModes & LogModes.MessageDialog) != LogModes.MessageDialog)
 						node.BeginEdit();
 					else
 						this.Focus();
@@ -953,7 +953,7 @@ namespace LanveTec.ENFramework.Client
 						SelectedNode = node;
 						node.EnsureVisible();
 						Application.DoEvents();
-						if((((ENCConnection)Connection).LogModes & LoggingModes.MessageDialog) != LoggingModes.MessageDialog)
+						if((((ENCConnection)Connection).LogModes & LogModes.MessageDialog) != LogModes.MessageDialog)
 							node.BeginEdit();
 						return;
 					}
@@ -981,7 +981,7 @@ namespace LanveTec.ENFramework.Client
 			if(this.Visible)
 			{
 				this.Focus();
-				if((((ENCConnection)Connection).LogModes & LoggingModes.MessageDialog) != LoggingModes.MessageDialog)
+				if((((ENCConnection)Connection).LogModes & LogModes.MessageDialog) != LogModes.MessageDialog)
 					node.BeginEdit();
 			}
 		}
@@ -998,7 +998,7 @@ namespace LanveTec.ENFramework.Client
 			if(this.Visible)
 			{
 				this.Focus();
-				if((((ENCConnection)Connection).LogModes & LoggingModes.MessageDialog) != LoggingModes.MessageDialog)
+				if((((ENCConnection)Connection).LogModes & LogModes.MessageDialog) != LogModes.MessageDialog)
 					node.BeginEdit();
 			}
 		}
@@ -1447,7 +1447,7 @@ namespace LanveTec.ENFramework.Client
 		internal void BeginEdit()
 		{
 			SelectedNode.EnsureVisible();
-			if((((ENCConnection)Connection).LogModes & LoggingModes.MessageDialog) != LoggingModes.MessageDialog)
+			if((((ENCConnection)Connection).LogModes & LogModes.MessageDialog) != LogModes.MessageDialog)
 				SelectedNode.BeginEdit();
 		}
 

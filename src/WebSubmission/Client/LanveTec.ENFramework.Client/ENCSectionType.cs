@@ -7,7 +7,7 @@ using System.Xml;
 namespace LanveTec.ENFramework.Client
 {
 	
-	internal sealed class ENCSectionType : ENCCollection, ISectionType, IManagedContainer, IManagedObject, IENCConfigurationObject, IENCollectionObject, IENCSectionConfiguration, ISectionConfiguration, IAddinHostContainer
+	internal sealed class ENCSectionType : ENCCollection, ISectionType, IConfigurationCollection, IManagedContainer, IManagedObject, IENCConfigurationObject, IENCollectionObject, IENCSectionConfiguration, ISectionConfiguration, IAddinHostContainer
 	{
 		#region Private Fields
 		private ENCFields mFields;
