@@ -252,12 +252,21 @@ namespace LanveTec.ENFramework.Server
 				collections.Add(rootCollection);
 			if (home != null && home != rootCollection)
 				collections.Add(home);
+			// the root, the home collection and their children, with the references that place them
+			List<XmlElement> children = new List<XmlElement>();
 			foreach (XmlElement collection in collections)
 			{
-				Append(result, Render(collection, "initialize"));
 				foreach (XmlElement reference in ChildReferences(collection))
+				{
 					Append(result, Render(reference, "initialize"));
+					XmlElement child = FindCollection(reference.GetAttribute("targetKey"));
+					if (child != null && !collections.Contains(child) && !children.Contains(child))
+						children.Add(child);
+				}
 			}
+			collections.AddRange(children);
+			foreach (XmlElement collection in collections)
+				Append(result, Render(collection, "initialize"));
 			XmlElement homeParents = Add(result, "homeParents");
 			if (home != null)
 			{
@@ -654,7 +663,7 @@ namespace LanveTec.ENFramework.Server
 			if (commit)
 			{
 				transition.RemoveAttribute("pending");
-				XmlElement type = (XmlElement)mStore.DocumentElement.SelectSingleNode("collectionTypeCollection/state/transitionType[@key='" + ChildAttribute(transition, "transitionType", "key") + "']");
+				XmlElement type = (XmlElement)mStore.DocumentElement.SelectSingleNode("collectionTypeCollection/collectionType/state/transitionType[@key='" + ChildAttribute(transition, "transitionType", "key") + "']");
 				if (type != null && type.SelectSingleNode("targetState") != null)
 					collection.SetAttribute("stateKey", ChildAttribute(type, "targetState", "key"));
 				Append(result, Render(transition, "initialize"));
@@ -757,9 +766,12 @@ namespace LanveTec.ENFramework.Server
 				throw new ArgumentException("a new collection needs a collection type");
 			if (created.SelectSingleNode("sectionSetView") == null)
 				created.AppendChild(mStore.CreateElement("sectionSetView"));
+			if (nodeName == "collectionTypeCollection" && created.SelectSingleNode("collectionType") == null)
+				created.AppendChild(mStore.CreateElement("collectionType"));
 			foreach (XmlElement section in created.SelectNodes("sectionSetView/section"))
 				section.SetAttribute("key", NewKey());
 			mStore.DocumentElement.AppendChild(created);
+			NewTransition(created, null, false).SetAttribute("name", "Created");
 			return created;
 		}
 
@@ -813,7 +825,7 @@ namespace LanveTec.ENFramework.Server
 				if (type != null)
 				{
 					transition.AppendChild(mStore.ImportNode(type, true));
-					XmlElement stored = (XmlElement)mStore.DocumentElement.SelectSingleNode("collectionTypeCollection/state/transitionType[@key='" + type.GetAttribute("key") + "']");
+					XmlElement stored = (XmlElement)mStore.DocumentElement.SelectSingleNode("collectionTypeCollection/collectionType/state/transitionType[@key='" + type.GetAttribute("key") + "']");
 					if (stored != null)
 						transition.SetAttribute("name", stored.GetAttribute("name"));
 				}
@@ -1241,8 +1253,9 @@ namespace LanveTec.ENFramework.Server
 						copy.SetAttribute("hasChildren", References(key).Count > 0 ? "true" : "false");
 						copy.SetAttribute("inboxSectionCount", stored.SelectNodes("inBox/sections/section").Count.ToString(CultureInfo.InvariantCulture));
 						copy.SetAttribute("noteSectionCount", stored.SelectNodes("noteSections/section").Count.ToString(CultureInfo.InvariantCulture));
+						// the container is the reference that places the collection
 						XmlElement parent = (XmlElement)mStore.DocumentElement.SelectSingleNode("reference[@targetKey='" + key + "']");
-						copy.SetAttribute("containerKey", parent == null ? "0" : parent.GetAttribute("collectionKey"));
+						copy.SetAttribute("containerKey", parent == null ? "0" : parent.GetAttribute("key"));
 						if (!copy.HasAttribute("lockOwnerKey"))
 						{
 							copy.SetAttribute("lockOwnerKey", "0");
@@ -1260,9 +1273,9 @@ namespace LanveTec.ENFramework.Server
 							{
 								XmlElement user = (XmlElement)copy.AppendChild(copy.OwnerDocument.CreateElement("user"));
 								// the transitions that leave the collection's state (the type's first state until one is entered)
-								XmlElement state = (XmlElement)collectionType.SelectSingleNode("state[@key='" + stored.GetAttribute("stateKey") + "']");
+								XmlElement state = (XmlElement)collectionType.SelectSingleNode("collectionType/state[@key='" + stored.GetAttribute("stateKey") + "']");
 								if (state == null)
-									state = (XmlElement)collectionType.SelectSingleNode("state");
+									state = (XmlElement)collectionType.SelectSingleNode("collectionType/state");
 								if (state != null)
 								{
 									foreach (XmlElement transitionType in state.SelectNodes("transitionType"))
