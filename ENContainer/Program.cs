@@ -29,18 +29,20 @@ namespace LanveTec.ENFramework.Client
 			Directory.CreateDirectory(Path.GetDirectoryName(configPath));
 
 			Application.EnableVisualStyles();
-			ClientContainerForm form = new ClientContainerForm();
-			form.Show();
-			try
+			using (ClientContainerForm form = new ClientContainerForm())
 			{
-				form.ConnectionView.OpenCentralConnection(null, url, configPath, args[0], args[1], LogModes.None);
+				form.Show();
+				try
+				{
+					form.ConnectionView.OpenCentralConnection(null, url, configPath, args[0], args[1], LogModes.None);
+				}
+				catch (Exception ex)
+				{
+					ErrorReport.Show(ex, "Logging In", null);
+					return 1;
+				}
+				Application.Run(form);
 			}
-			catch (Exception ex)
-			{
-				ErrorReport.Show(ex, "Logging In", null);
-				return 1;
-			}
-			Application.Run(form);
 			return 0;
 		}
 	}
