@@ -168,11 +168,11 @@ namespace LanveTec.ENFramework.Client
 
 		/// <summary>
 		/// The XML of the path within the target that the reference shows
-		/// (&lt;collection&gt; holding the path of the object to show), or an empty string
+		/// (&lt;collection&gt; holding the path of the object to show), or null when it shows the whole target
 		/// </summary>
 		public string Path
 		{
-			get { return this.mPath; }
+			get { return string.IsNullOrEmpty(this.mPath) ? null : this.mPath; }
 		}
 
 		object IReference.Path
