@@ -301,12 +301,14 @@ namespace LanveTec.ENFramework.Server
 				throw new InvalidOperationException("the object to save was not found: " + path.OuterXml);
 			XmlElement target = targets[0];
 			CheckWritable(target);
-			XmlElement before = (XmlElement)target.CloneNode(true);
+			// a section's cell (an object, named by its field's key) is saved as a change of its section
+			XmlElement section = target.LocalName == "object" ? (XmlElement)target.ParentNode : target;
+			XmlElement before = (XmlElement)section.CloneNode(true);
 			Merge(target, data);
-			if (target.LocalName == "section")
+			if (section.LocalName == "section")
 			{
-				MarkChangedCells(before, target);
-				RecordSection(target, "saved");
+				MarkChangedCells(before, section);
+				RecordSection(section, "saved");
 			}
 			Append(result, Render(target, "initialize"));
 			mChanged = true;
@@ -863,6 +865,11 @@ namespace LanveTec.ENFramework.Server
 					position = int.Parse(data.GetAttribute("position"));
 			}
 			section.SetAttribute("active", section.HasAttribute("active") ? section.GetAttribute("active") : "true");
+			// the section was created in the collection's latest version
+			XmlElement collection = OwningCollection(sectionSet);
+			XmlElement latest = collection == null ? null : (XmlElement)collection.SelectSingleNode("transition[not(@pending)][last()]");
+			if (latest != null && section.SelectSingleNode("versionCreated") == null)
+				((XmlElement)section.AppendChild(mStore.CreateElement("versionCreated"))).SetAttribute("key", latest.GetAttribute("key"));
 			sectionSet.AppendChild(section);
 			if (position > 0)
 				Place(section, position);
@@ -1074,6 +1081,9 @@ namespace LanveTec.ENFramework.Server
 					Child(context, name);
 					return context.SelectNodes(name);
 				case "section":
+					// a section type's sections (its default data) are those of its collection
+					if (context.LocalName == "sectionType" && context.SelectSingleNode("collection") != null)
+						context = (XmlElement)context.SelectSingleNode("collection");
 					if (context.SelectSingleNode("section") == null && context.SelectSingleNode("sectionSetView") != null)
 						return context.SelectNodes("sectionSetView/section");
 					return context.SelectNodes("section");
@@ -1097,7 +1107,7 @@ namespace LanveTec.ENFramework.Server
 			if (step.HasAttribute("key"))
 			{
 				foreach (XmlElement candidate in all)
-					if (candidate.GetAttribute("key") == step.GetAttribute("key"))
+					if ((candidate.LocalName == "object" ? ChildAttribute(candidate, "field", "key") : candidate.GetAttribute("key")) == step.GetAttribute("key"))
 						result.Add(candidate);
 			}
 			else if (step.HasAttribute("name"))
