@@ -1271,6 +1271,10 @@ namespace LanveTec.ENFramework.Server
 							copy.SetAttribute("lockOwnerKey", "0");
 							copy.SetAttribute("lockSessionKey", "0");
 						}
+						// a collection read for the offline copy names its latest version
+						XmlElement lastAction = (XmlElement)stored.SelectSingleNode("transition[not(@pending)][last()]");
+						if (depth == "startup" && lastAction != null)
+							copy.SetAttribute("lastActionKey", lastAction.GetAttribute("key"));
 						if (depth == "lockInfo" || depth == "save")
 						{
 							foreach (XmlNode child in copy.SelectNodes("sectionSetView|inBox|transition|noteSections"))

@@ -7,7 +7,7 @@ using LanveTec.ENFramework;
 
 namespace LanveTec.ENFramework.Client
 {
-	public sealed class ENCSection : ENOrderedNamedObject, ISection
+	public sealed class ENCSection : ENOrderedNamedObject, ISection, IENContainer
 	{
 
 		internal ENCSection (ENCConnection connection, ENCSectionSet sectionSet, XmlElement contents)
