@@ -8,9 +8,10 @@ namespace LanveTec.ENFramework.Client
 	{
 		/// <summary>Read-only.</summary>
 		UNSAVABLE = 0,
+		/// <summary>Read-only: the client's checks name it so (no sections may be added, nothing is saved).</summary>
+		None = UNSAVABLE,
 		/// <summary>Writable with optional annotation.</summary>
 		WITHOUT_ANNOTATIONS = 1,
-		None = WITHOUT_ANNOTATIONS,
 		/// <summary>Writable with prompted optional annotation.</summary>
 		Optional = 2,
 		Medium = Optional,

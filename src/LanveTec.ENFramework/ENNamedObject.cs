@@ -100,12 +100,13 @@ namespace LanveTec.ENFramework.Client
 		}
 
 		/// <summary>
-		/// Appends the object's element, with its key and name, to rootNode.
+		/// Appends the object's element, with its key (except for an "export", which names objects
+		/// rather than keys them) and name, to rootNode.
 		/// </summary>
 		public virtual XmlElement AppendData(XmlElement rootNode, string depth)
 		{
 			XmlElement node = (XmlElement)rootNode.AppendChild(rootNode.OwnerDocument.CreateElement(NodeName));
-			if (mKey != null)
+			if (mKey != null && depth != "export")
 				node.SetAttribute("key", mKey.ToString());
 			if (mName != null)
 				node.SetAttribute("name", mName);
