@@ -9,7 +9,7 @@ namespace LanveTec.ENFramework.Client
 	/// <remarks>
 	/// The command form, read by the business tier as written here:
 	/// <code>
-	/// &lt;commands&gt;                                       one root; each child is a command, answered in order
+	/// &lt;command&gt;                                        one root; each child is a command, answered in order
 	///   &lt;getData depth="initialize"&gt;PATH&lt;/getData&gt;       the paths to read are the command's children
 	///   &lt;setData&gt;&lt;object&gt;PATH&lt;/object&gt;&lt;data&gt;OBJECT&lt;/data&gt;&lt;/setData&gt;   save: the object's element as AppendData(data, "save") writes it
 	///   &lt;create type="section" position="end"&gt;&lt;container&gt;PATH&lt;/container&gt;&lt;data .../&gt;&lt;targetPath&gt;PATH&lt;/targetPath&gt;&lt;/create&gt;
@@ -18,7 +18,7 @@ namespace LanveTec.ENFramework.Client
 	///   &lt;duplicate position="end"&gt;&lt;source&gt;PATH&lt;/source&gt;&lt;container&gt;PATH&lt;/container&gt;&lt;data .../&gt;&lt;/duplicate&gt;
 	///   &lt;count source="..."&gt;&lt;container&gt;PATH&lt;/container&gt;&lt;/count&gt;
 	///   &lt;grab|release|getHistory|loadNotes|saveNotes|moveSections|addSection|removeSection|commitTransition|...&gt;&lt;object&gt;PATH&lt;/object&gt;...&lt;/...&gt;
-	/// &lt;/commands&gt;
+	/// &lt;/command&gt;
 	/// </code>
 	/// PATH is the chain of elements that IENObject.AppendPath writes, outermost container first,
 	/// each named by its object's node name with a key, position or name attribute
@@ -32,7 +32,7 @@ namespace LanveTec.ENFramework.Client
 		/// <summary>
 		/// The name of the root element that holds the commands of one request.
 		/// </summary>
-		public const string CommandsNodeName = "commands";
+		public const string CommandsNodeName = "command";
 
 		/// <summary>
 		/// Appends a command element to the document, creating the document's root element when it is missing.

@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml;
+using LanveTec.ENFramework;
+using LanveTec.ENFramework.Client;
+using Xunit;
+
+namespace LanveTec.ENFramework.Client.Tests
+{
+	/// <summary>
+	/// Jobs of the main window: transitions, command menus and tools, import and export.
+	/// </summary>
+	public class TransitionImportTests
+	{
+		private static T Field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		/// <summary>
+		/// Opens the main window as user, showing the collection with the given key.
+		/// The section pane is left out: these jobs are about the collection's menus.
+		/// </summary>
+		private static ClientContainerForm Open(string user, string config, string collectionKey)
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(config));
+			ClientContainerForm form = new ClientContainerForm();
+			form.Show();
+			form.ConnectionView.SectionsVisible = false;
+			form.ConnectionView.OpenCentralConnection(null, null, config, user, user, LogModes.NonInteractive);
+			if (collectionKey != null)
+				form.ConnectionView.ShowPath("<collection key=\"" + collectionKey + "\"/>");
+			return form;
+		}
+
+		private static string[] Texts(ToolStripItemCollection items)
+		{
+			System.Collections.Generic.List<string> texts = new System.Collections.Generic.List<string>();
+			foreach (ToolStripItem item in items)
+				if (item.Tag is ITransitionType)
+					texts.Add(item.Text);
+			return texts.ToArray();
+		}
+
+		private static int HistoryCount(ConnectionView view)
+		{
+			return Field<ListView>(Field<HistoryView>(view, "mHistoryView"), "mListView").Items.Count;
+		}
+
+		private static XmlElement Stored(string config, string key)
+		{
+			XmlDocument store = new XmlDocument();
+			store.Load(config);
+			return (XmlElement)store.SelectSingleNode("/notebook/collection[@key='" + key + "']");
+		}
+
+		[Fact]
+		public void TransitionButtonCommitsTheStateChange()
+		{
+			string config = LoginTests.NewNotebookPath();
+			using (ClientContainerForm form = Open("user", config, "104"))
+			{
+				ConnectionView view = form.ConnectionView;
+				ToolStripDropDownButton button = Field<ToolStripDropDownButton>(view, "mTransitionButton");
+				Assert.True(button.Enabled);
+				Assert.Equal(new[] { "Close" }, Texts(button.DropDownItems));
+				Assert.Equal(new[] { "Close" }, Texts(Field<ContextMenuStrip>(view, "mCollectionMenu").Items));
+				int history = HistoryCount(view);
+
+				button.DropDownItems[0].PerformClick();
+
+				Assert.Equal("Closed", ((IENNamedObject)view.SelectedCollection.State).Name);
+				Assert.Equal(history + 1, HistoryCount(view));
+				Assert.IsAssignableFrom<ITransition>(view.SelectedCollection.Actions[view.SelectedCollection.Actions.Count - 1]);
+				Assert.Equal("44", Stored(config, "104").GetAttribute("stateKey"));
+				Assert.Equal(new[] { "Reopen" }, Texts(button.DropDownItems));
+			}
+		}
+
+		[Fact]
+		public void RefusedTransitionIsRolledBack()
+		{
+			string config = LoginTests.NewNotebookPath();
+			using (ClientContainerForm form = Open("user", config, "104"))
+			{
+				ConnectionView view = form.ConnectionView;
+				ToolStripItem item = Field<ToolStripDropDownButton>(view, "mTransitionButton").DropDownItems[0];
+				ENCTransitionType close = (ENCTransitionType)item.Tag;
+				XmlElement commitData = null;
+				EventHandler<TransitionAddingEventArgs> refuse = delegate (object sender, TransitionAddingEventArgs e) { commitData = e.Data; e.Cancel = true; };
+				close.TransitionAdding += refuse;
+				int history = HistoryCount(view);
+				try
+				{
+					item.PerformClick();
+				}
+				finally
+				{
+					close.TransitionAdding -= refuse;
+				}
+
+				// the listener was handed the transition element of the commit command, to add its data to
+				Assert.NotNull(commitData);
+				Assert.Equal("Open", ((IENNamedObject)view.SelectedCollection.State).Name);
+				Assert.Equal(history, HistoryCount(view));
+				XmlElement stored = Stored(config, "104");
+				Assert.Equal("43", stored.GetAttribute("stateKey"));
+				Assert.Null(stored.SelectSingleNode("transition[transitionType/@key='45']"));
+				Assert.False(((ENCCollection)view.SelectedCollection).IsGrabbed);
+			}
+		}
+	}
+}
