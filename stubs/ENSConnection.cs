@@ -365,6 +365,8 @@ namespace LanveTec.ENFramework.Server
 				default:
 					{
 						XmlElement parent = container ?? Child(mStore.DocumentElement, "globals");
+						if (parent.LocalName == "collectionTypeCollection")
+							parent = Child(parent, "collectionType");
 						created = (XmlElement)parent.AppendChild(mStore.CreateElement(type));
 						created.SetAttribute("key", NewKey());
 						if (data != null)
@@ -377,6 +379,9 @@ namespace LanveTec.ENFramework.Server
 							if (data.HasAttribute("position"))
 								Place(created, int.Parse(data.GetAttribute("position")));
 						}
+						// the new object comes last among its kind, unless the data placed it
+						if (data == null || !data.HasAttribute("position"))
+							Renumber(parent, type);
 						Append(result, Render(created, "initialize"));
 					}
 					break;

@@ -114,5 +114,55 @@ namespace LanveTec.ENFramework.Client.Tests
 				Assert.False(((ENCCollection)view.SelectedCollection).IsGrabbed);
 			}
 		}
+
+		[Fact]
+		public void CommandMenuEntryRunsItsCommand()
+		{
+			// the sample configuration holds no command yet: the administrator adds one to the Experiment type
+			string config = LoginTests.NewNotebookPath();
+			using (ClientContainerForm form = Open("admin", config, null))
+			{
+				ConnectionView view = form.ConnectionView;
+				ENCCommands commands = (ENCCommands)view.Connection.CollectionTypes["Experiment"].Commands;
+				ENCCommand command = (ENCCommand)commands.Add("Tally", "");
+				object ranIn = null;
+				command.Clicked += delegate (object sender, ToolClickedEventArgs e) { ranIn = sender; };
+				view.ShowPath("<collection key=\"104\"/>");
+
+				ToolStripItem entry = null;
+				foreach (ToolStripItem item in Field<ContextMenuStrip>(view, "mCollectionMenu").Items)
+					if (item.Tag == command)
+						entry = item;
+				Assert.Equal("Tally", entry.Text);
+				entry.PerformClick();
+
+				Assert.Same(view, ranIn);
+			}
+		}
+
+		[Fact]
+		public void CommandSubmenuEntryRunsWithItsName()
+		{
+			string config = LoginTests.NewNotebookPath();
+			using (ClientContainerForm form = Open("admin", config, null))
+			{
+				ConnectionView view = form.ConnectionView;
+				ENCCommand command = (ENCCommand)((ENCCommands)view.Connection.CollectionTypes["Experiment"].Commands).Add("Units", "");
+				command.GettingType += delegate (object sender, ToolGetTypeEventArgs e) { e.ToolType = ToolType.DropDown; };
+				command.MenuLoad += delegate (object sender, ToolMenuLoadEventArgs e) { e.MenuContainer.Add("Celsius", true, false, null); e.MenuContainer.Add("Kelvin", true, false, null); };
+				string chosen = null;
+				command.MenuItemClicked += delegate (object sender, ToolMenuItemClickedEventArgs e) { chosen = e.Name; };
+				view.ShowPath("<collection key=\"104\"/>");
+
+				ToolStripMenuItem entry = null;
+				foreach (ToolStripItem item in Field<ContextMenuStrip>(view, "mCollectionMenu").Items)
+					if (item.Tag == command)
+						entry = (ToolStripMenuItem)item;
+				Assert.Equal(2, entry.DropDownItems.Count);
+				entry.DropDownItems[1].PerformClick();
+
+				Assert.Equal("Kelvin", chosen);
+			}
+		}
 	}
 }

@@ -28,15 +28,15 @@ namespace LanveTec.ENFramework.Client
       EventArgs e )
     {
       ToolStripMenuItem menuStripToolItem = (ToolStripMenuItem)sender;
-      ToolStripItem menuStrip = (ToolStripItem)menuStripToolItem.Container;
+      ToolStripItem menuStrip = menuStripToolItem.OwnerItem;
       ICommand command = (ICommand)menuStrip.Tag;
       try
       {
-        mSectionSetView.DoSubcommandTask(command, menuStripToolItem.Name, menuStripToolItem.Enabled, menuStripToolItem.Checked, menuStripToolItem.Tag);
+        mSectionSetView.DoSubcommandTask(command, menuStripToolItem.Text, menuStripToolItem.Enabled, menuStripToolItem.Checked, menuStripToolItem.Tag);
       }
       catch (Exception exception)
       {
-        ErrorReport.Show(exception, menuStripToolItem.Name, mSectionSetView.SectionSet.Connection);
+        ErrorReport.Show(exception, menuStripToolItem.Text, mSectionSetView.SectionSet.Connection);
       }
     }
 
@@ -44,7 +44,7 @@ namespace LanveTec.ENFramework.Client
     {
       ToolStripMenuItem toolMenu = new ToolStripMenuItem(name);
       toolMenu.Click += new EventHandler(commandSubMenuItem_Click);
-      mParent.Container.Add(toolMenu);
+      mParent.DropDownItems.Add(toolMenu);
       toolMenu.Enabled = isEnabled;
       toolMenu.Checked = isChecked;
       toolMenu.Tag = tag;
@@ -53,7 +53,7 @@ namespace LanveTec.ENFramework.Client
 
     void IMenuContainer.AddSeparator()
     {
-      mParent.Container.Add(new ToolStripSeparator());
+      mParent.DropDownItems.Add(new ToolStripSeparator());
     }
   }
 }

@@ -29,7 +29,7 @@ namespace LanveTec.ENFramework.Client
 
 			try
 			{
-				mConnectionView.DoSubcommandTask(command, menuItem.Name, menuItem.Enabled, menuItem.Checked, menuItem.Tag);
+				mConnectionView.DoSubcommandTask(command, menuItem.Text, menuItem.Enabled, menuItem.Checked, menuItem.Tag);
 			}
 			catch (Exception ex)
 			{
