@@ -767,6 +767,10 @@ namespace LanveTec.ENFramework.Server
 				created.SetAttribute("key", created.GetAttribute("key"));
 			}
 			created.RemoveAttribute("offlineKey");
+			// an imported collection names its type; the client's create command gives the type's key, which stands
+			if (nodeName == "collection")
+				foreach (XmlElement named in created.SelectNodes("collectionType[not(@key)][../collectionType/@key]"))
+					created.RemoveChild(named);
 			if (nodeName == "collection" && created.SelectSingleNode("collectionType") == null)
 				throw new ArgumentException("a new collection needs a collection type");
 			if (created.SelectSingleNode("sectionSetView") == null)

@@ -164,5 +164,115 @@ namespace LanveTec.ENFramework.Client.Tests
 				Assert.Equal("Kelvin", chosen);
 			}
 		}
+
+		private static string TextOf(ISection section)
+		{
+			XmlDocument doc = new XmlDocument();
+			XmlElement root = doc.CreateElement("root");
+			((IENObject)section).AppendData(root, "export");
+			return root.InnerText;
+		}
+
+		[Fact]
+		public void ExportedCollectionImportsAsANewCollection()
+		{
+			string config = LoginTests.NewNotebookPath();
+			string file = Path.Combine(Path.GetDirectoryName(config), "Experiment 1.xml");
+			using (ClientContainerForm form = Open("admin", config, "104"))
+			{
+				ConnectionView view = form.ConnectionView;
+				// Export...: what the save dialog's OK leads to
+				((ENCCollection)view.SelectedCollection).Export(file);
+				view.ShowPath("<collection key=\"103\"/>");
+				ICollection projects = view.SelectedCollection;
+				int children = projects.Children.Count;
+				ICollection imported = null;
+				((ENCConnection)view.Connection).CollectionImportedFile += delegate (object sender, CollectionEventArgs e) { imported = e.Collection; };
+
+				// Import...: what the open dialog's OK leads to
+				ImportFileController.ImportFile(projects, file);
+
+				Assert.Same(projects, imported);
+				Assert.Equal(children + 1, projects.Children.Count);
+				ICollection copy = projects.Children[children].Target;
+				Assert.Equal("Experiment 1", copy.Name);
+				Assert.NotEqual(new Key(104), copy.Key);
+				Assert.Equal("Experiment", copy.CollectionType.Name);
+				Assert.Equal("42", ChildKey(Stored(config, copy.Key.ToString()), "collectionType"));
+				ISectionSet sections = ((IENSectionSetHost)copy).SectionSet;
+				Assert.Equal(2, sections.Count);
+				Assert.Contains("121.5", TextOf(sections[1]));
+			}
+		}
+
+		private static string ChildKey(XmlElement element, string child)
+		{
+			return ((XmlElement)element.SelectSingleNode(child)).GetAttribute("key");
+		}
+
+		[Fact]
+		public void ScriptFileImportCompletesAndFiresTheImportEvent()
+		{
+			string config = LoginTests.NewNotebookPath();
+			string file = Path.Combine(Path.GetDirectoryName(config), "script.xml");
+			Directory.CreateDirectory(Path.GetDirectoryName(config));
+			File.WriteAllText(file, "<script><step/></script>");
+			using (ClientContainerForm form = Open("admin", config, "103"))
+			{
+				ConnectionView view = form.ConnectionView;
+				ICollection imported = null;
+				((ENCConnection)view.Connection).CollectionImportedFile += delegate (object sender, CollectionEventArgs e) { imported = e.Collection; };
+
+				ImportFileController.ImportFile(view.SelectedCollection, file);
+
+				Assert.Same(view.SelectedCollection, imported);
+			}
+		}
+
+		[Fact]
+		public void ImportFileThatIsNotXmlIsRefused()
+		{
+			string config = LoginTests.NewNotebookPath();
+			string file = Path.Combine(Path.GetDirectoryName(config), "notes.xml");
+			Directory.CreateDirectory(Path.GetDirectoryName(config));
+			File.WriteAllText(file, "melting point 121.5");
+			using (ClientContainerForm form = Open("admin", config, "103"))
+			{
+				ICollection projects = form.ConnectionView.SelectedCollection;
+				int children = projects.Children.Count;
+				bool fired = false;
+				((ENCConnection)form.ConnectionView.Connection).CollectionImportedFile += delegate (object sender, CollectionEventArgs e) { fired = true; };
+
+				Assert.Throws<XmlException>(() => ImportFileController.ImportFile(projects, file));
+
+				Assert.False(fired);
+				Assert.Equal(children, projects.Children.Count);
+			}
+		}
+
+		[Fact]
+		public void ImportRelationshipsAddsTheContentType()
+		{
+			string config = LoginTests.NewNotebookPath();
+			string file = Path.Combine(Path.GetDirectoryName(config), "relationships.xml");
+			Directory.CreateDirectory(Path.GetDirectoryName(config));
+			File.WriteAllText(file, "<collectionTypeCollection name=\"Folder\"><collectionType name=\"Folder\"><collectionContentType isTemplateTarget=\"false\"><targetType name=\"Experiment\"/></collectionContentType></collectionType></collectionTypeCollection>");
+			using (ClientContainerForm form = Open("admin", config, null))
+			{
+				ENCCollectionType folder = (ENCCollectionType)form.ConnectionView.Connection.CollectionTypes["Folder"];
+				XmlDocument document = new XmlDocument();
+				document.Load(file);
+
+				folder.ImportRelationships(document.DocumentElement);
+
+				bool found = false;
+				foreach (ICollectionContentType contentType in folder.ContentTypes)
+					found |= contentType.TargetType != null && contentType.TargetType.Name == "Experiment";
+				Assert.True(found);
+				XmlDocument store = new XmlDocument();
+				store.Load(config);
+				Assert.NotNull(store.SelectSingleNode("/notebook/collectionTypeCollection[@key='40']/collectionType/collectionContentType/targetType[@key='42']"));
+			}
+		}
 	}
 }

@@ -69,7 +69,7 @@ namespace LanveTec.ENFramework.Client {
                         XmlDocument document = new XmlDocument();
                         document.XmlResolver = null;
                         document.Load(filename);
-                        ((ENCCollectionType)SelectedCollection.CollectionType).ImportRelationships(document.DocumentElement);
+                        ((ENCCollectionType)SelectedCollection).ImportRelationships(document.DocumentElement);
 
                     }
                 }
