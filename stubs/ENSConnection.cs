@@ -1280,7 +1280,8 @@ namespace LanveTec.ENFramework.Server
 							XmlElement collectionType = (XmlElement)mStore.DocumentElement.SelectSingleNode("collectionTypeCollection[@key='" + ChildAttribute(stored, "collectionType", "key") + "']");
 							if (collectionType != null)
 							{
-								XmlElement user = (XmlElement)copy.AppendChild(copy.OwnerDocument.CreateElement("user"));
+								// the transition types asked for by themselves come in the collection's element, otherwise in its user element
+								XmlElement user = depth == "transitionTypeGrants" ? copy : (XmlElement)copy.AppendChild(copy.OwnerDocument.CreateElement("user"));
 								// the transitions that leave the collection's state (the type's first state until one is entered)
 								XmlElement state = (XmlElement)collectionType.SelectSingleNode("collectionType/state[@key='" + stored.GetAttribute("stateKey") + "']");
 								if (state == null)

@@ -79,6 +79,10 @@ namespace LanveTec.ENFramework.Client.Tests
 				Assert.IsAssignableFrom<ITransition>(view.SelectedCollection.Actions[view.SelectedCollection.Actions.Count - 1]);
 				Assert.Equal("44", Stored(config, "104").GetAttribute("stateKey"));
 				Assert.Equal(new[] { "Reopen" }, Texts(button.DropDownItems));
+				// as the drop-down opens, the owner is offered the transition out of the new state
+				ToolStripItem reopen = button.DropDownItems[0];
+				view.ValidateTransitionMenus(new[] { reopen });
+				Assert.True(reopen.Available && reopen.Enabled);
 			}
 		}
 
