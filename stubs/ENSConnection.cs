@@ -367,6 +367,8 @@ namespace LanveTec.ENFramework.Server
 				default:
 					{
 						XmlElement parent = container ?? Child(mStore.DocumentElement, "globals");
+						if (parent.LocalName == "collectionTypeCollection")
+							parent = Child(parent, "collectionType");
 						created = (XmlElement)parent.AppendChild(mStore.CreateElement(type));
 						created.SetAttribute("key", NewKey());
 						if (data != null)
@@ -379,6 +381,9 @@ namespace LanveTec.ENFramework.Server
 							if (data.HasAttribute("position"))
 								Place(created, int.Parse(data.GetAttribute("position")));
 						}
+						// the new object comes last among its kind, unless the data placed it
+						if (data == null || !data.HasAttribute("position"))
+							Renumber(parent, type);
 						Append(result, Render(created, "initialize"));
 					}
 					break;
@@ -764,6 +769,10 @@ namespace LanveTec.ENFramework.Server
 				created.SetAttribute("key", created.GetAttribute("key"));
 			}
 			created.RemoveAttribute("offlineKey");
+			// an imported collection names its type; the client's create command gives the type's key, which stands
+			if (nodeName == "collection")
+				foreach (XmlElement named in created.SelectNodes("collectionType[not(@key)][../collectionType/@key]"))
+					created.RemoveChild(named);
 			if (nodeName == "collection" && created.SelectSingleNode("collectionType") == null)
 				throw new ArgumentException("a new collection needs a collection type");
 			if (created.SelectSingleNode("sectionSetView") == null)
@@ -1285,7 +1294,8 @@ namespace LanveTec.ENFramework.Server
 							XmlElement collectionType = (XmlElement)mStore.DocumentElement.SelectSingleNode("collectionTypeCollection[@key='" + ChildAttribute(stored, "collectionType", "key") + "']");
 							if (collectionType != null)
 							{
-								XmlElement user = (XmlElement)copy.AppendChild(copy.OwnerDocument.CreateElement("user"));
+								// the transition types asked for by themselves come in the collection's element, otherwise in its user element
+								XmlElement user = depth == "transitionTypeGrants" ? copy : (XmlElement)copy.AppendChild(copy.OwnerDocument.CreateElement("user"));
 								// the transitions that leave the collection's state (the type's first state until one is entered)
 								XmlElement state = (XmlElement)collectionType.SelectSingleNode("collectionType/state[@key='" + stored.GetAttribute("stateKey") + "']");
 								if (state == null)
