@@ -7,9 +7,6 @@ using LanveTec.ENFramework;
 using LanveTec.ENFramework.Client;
 using Xunit;
 
-// the windows of the tests share one message loop under Mono: the tests run one after another
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace LanveTec.ENFramework.Client.Tests
 {
 	/// <summary>
