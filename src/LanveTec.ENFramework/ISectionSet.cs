@@ -5,7 +5,7 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface ISectionSet : IENContentObject, IOrderedObjectCollection<ISection>, INamedCollection<ISection>
+	public interface ISectionSet : IENContentObject, IENContainer, IOrderedObjectCollection<ISection>, INamedCollection<ISection>
 	{
 		ISection VersionSection(ISection section, IAction action);
 		bool Saved { get; set; }

@@ -691,7 +691,7 @@ namespace LanveTec.ENFramework.Client
 		{
 			if ((flags & DescriptionUsages.Title) != 0)
 				return "Collection Type \"" + this.Name + "\"";
-			return this.Description();
+			return base.Description(flags);
 		}
 
 		public XmlElement AppendData(XmlElement rootNode, string depth)

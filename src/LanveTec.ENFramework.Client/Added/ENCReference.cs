@@ -59,7 +59,7 @@ namespace LanveTec.ENFramework.Client
 			if (pathElement != null)
 				this.mPath = pathElement.InnerXml;
 			else
-				this.mPath = rootNode.GetAttribute("path");
+				this.mPath = rootNode.HasAttribute("path") ? rootNode.GetAttribute("path") : null;
 
 			if (rootNode.HasAttribute("isOriginal"))
 			{
@@ -84,7 +84,7 @@ namespace LanveTec.ENFramework.Client
 			this.mTarget = target;
 			this.mTargetKey = target.Key;
 			this.mIndex = index;
-			this.mPath = "";
+			this.mPath = null;
 			// offline collections have only the placement they were created with
 			this.mIsOriginal = true;
 			this.mIsOriginalChecked = true;
