@@ -510,7 +510,7 @@ namespace LanveTec.ENFramework.Client
             if (referenceNode == null)
             {
                 Key collectionKey = ((ENCCollection)reference.Container).OfflineKey;
-                referenceNode = AppendOfflineReference(collectionKey.Value, collectionKey.Value, reference.Index + 1, reference.Name);
+                referenceNode = AppendOfflineReference(collectionKey.Value, ((ENCCollection)reference.Target).OfflineKey.Value, reference.Index + 1, reference.Name);
                 needSave = true;
             }
             if (AddReferenceParameters(reference, referenceNode))

@@ -897,6 +897,7 @@ namespace LanveTec.ENFramework.Client
 				newGlobals.LoggedInUserKey = mGlobals.LoggedInUserKey;
 				newGlobals.LoggedInUserHomeCollectionKey = mGlobals.LoggedInUserHomeCollectionKey;
 				newGlobals.LoggedInUserIsAdmin = mGlobals.LoggedInUserIsAdmin;
+				IPerson loggedInPerson = newGlobals.People[((ENCPerson)People[LoggedInUserKey]).AppendData(new XmlDocument().CreateElement("people"), "export")];
 
 				ENCGlobals oldGlobals = mGlobals;
 				mGlobals = newGlobals;
