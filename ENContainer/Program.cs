@@ -27,13 +27,16 @@ namespace LanveTec.ENFramework.Client
 					configPath = Path.GetFullPath(args[i]);
 			}
 			Directory.CreateDirectory(Path.GetDirectoryName(configPath));
+			// the GUID of the database last reached with this configuration: its offline store, should the login fail
+			string dbGuidPath = configPath + ".dbguid";
 
 			Application.EnableVisualStyles();
 			ClientContainerForm form = new ClientContainerForm();
 			form.Show();
 			try
 			{
-				form.ConnectionView.OpenCentralConnection(null, url, configPath, args[0], args[1], LogModes.None);
+				form.ConnectionView.OpenCentralConnection(File.Exists(dbGuidPath) ? File.ReadAllText(dbGuidPath) : null, url, configPath, args[0], args[1], LogModes.None);
+				File.WriteAllText(dbGuidPath, ((ENCConnection)form.ConnectionView.Connection).DBGuid);
 			}
 			catch (Exception ex)
 			{

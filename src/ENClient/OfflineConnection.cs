@@ -955,7 +955,7 @@ namespace LanveTec.ENFramework.Client
         internal bool HasOfflinePerson(string dbGuid, string username)
         {
             XmlElement peopleElement = LoadPeople();
-            XmlElement personElement = (XmlElement)peopleElement.SelectSingleNode(string.Format("person[@loginID=\"{0}\"]", username));
+            XmlElement personElement = (XmlElement)peopleElement.SelectSingleNode(string.Format("person[@loginID=\"{0}\"]", username.ToUpperInvariant()));
             return personElement != null;
         }
 

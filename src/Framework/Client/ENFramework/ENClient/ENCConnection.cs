@@ -564,6 +564,7 @@ namespace LanveTec.ENFramework.Client
 
 		internal bool CanWorkOffline(string dbGuid, string userName)
 		{
+			mDBGUID = mDBGUID ?? dbGuid;
 			return mOfflineConnection != null && mOfflineConnection.HasOfflinePerson(dbGuid, userName);
 		}
 
