@@ -265,8 +265,41 @@ namespace LanveTec.ENFramework.Server
 				}
 			}
 			collections.AddRange(children);
+			// a client that keeps an offline store also gets the trees below the home collection's
+			// Offline and User Configuration collections, which it mirrors
+			XmlElement offline = (XmlElement)command.SelectSingleNode("offline");
+			List<XmlElement> mirrored = new List<XmlElement>();
+			if (offline != null && home != null)
+			{
+				foreach (XmlElement reference in ChildReferences(home))
+				{
+					XmlElement child = FindCollection(reference.GetAttribute("targetKey"));
+					string typeName = child == null ? "" : ((XmlElement)root.SelectSingleNode("collectionTypeCollection[@key='" + ChildAttribute(child, "collectionType", "key") + "']") ?? root).GetAttribute("name");
+					if ((typeName == "Offline" || typeName == "User Configuration") && !mirrored.Contains(child))
+						mirrored.Add(child);
+				}
+			}
+			for (int i = 0; i < mirrored.Count; i++)
+			{
+				foreach (XmlElement reference in ChildReferences(mirrored[i]))
+				{
+					Append(result, Render(reference, "initialize"));
+					XmlElement child = FindCollection(reference.GetAttribute("targetKey"));
+					if (child != null && !mirrored.Contains(child))
+						mirrored.Add(child);
+					if (child != null && !collections.Contains(child))
+						collections.Add(child);
+				}
+			}
 			foreach (XmlElement collection in collections)
-				Append(result, Render(collection, "initialize"));
+			{
+				// a collection the client has cached, changed since: the client fetches it again
+				XmlElement cached = offline == null ? null : (XmlElement)offline.SelectSingleNode("*[@key='" + collection.GetAttribute("key") + "']");
+				if (cached != null && cached.GetAttribute("action") != LastActionKey(collection))
+					((XmlElement)result.AppendChild(result.OwnerDocument.CreateElement(collection.LocalName))).SetAttribute("online", collection.GetAttribute("key"));
+				else
+					Append(result, Render(collection, "initialize"));
+			}
 			XmlElement homeParents = Add(result, "homeParents");
 			if (home != null)
 			{
@@ -1172,6 +1205,13 @@ namespace LanveTec.ENFramework.Server
 			return (XmlElement)mStore.DocumentElement.SelectSingleNode("*[@key='" + key + "'][self::collection or self::collectionTypeCollection or self::sectionType]");
 		}
 
+		/// <summary>The key of a collection's last action (transition), as the client keeps it; "" without one.</summary>
+		private static string LastActionKey(XmlElement collection)
+		{
+			XmlNodeList transitions = collection.SelectNodes("transition");
+			return transitions.Count == 0 ? "" : ((XmlElement)transitions[transitions.Count - 1]).GetAttribute("key");
+		}
+
 		private string ParameterValue(string name)
 		{
 			XmlElement parameter = (XmlElement)mStore.DocumentElement.SelectSingleNode("globals/parameter[@name='" + name + "']");
@@ -1256,6 +1296,7 @@ namespace LanveTec.ENFramework.Server
 						// the container is the reference that places the collection
 						XmlElement parent = (XmlElement)mStore.DocumentElement.SelectSingleNode("reference[@targetKey='" + key + "']");
 						copy.SetAttribute("containerKey", parent == null ? "0" : parent.GetAttribute("key"));
+						copy.SetAttribute("lastActionKey", LastActionKey(stored));
 						if (!copy.HasAttribute("lockOwnerKey"))
 						{
 							copy.SetAttribute("lockOwnerKey", "0");
@@ -1295,6 +1336,19 @@ namespace LanveTec.ENFramework.Server
 							XmlElement targetElement = (XmlElement)copy.AppendChild(copy.OwnerDocument.CreateElement("target"));
 							XmlElement summary = Render(target, "lockInfo");
 							targetElement.AppendChild(copy.OwnerDocument.ImportNode(summary, true));
+						}
+					}
+					break;
+				case "nodePath":
+					{
+						// an open node of the tree ("/collection/reference/.../"): with the references inside it
+						string[] steps = stored.GetAttribute("key").Split('/');
+						XmlElement placing = steps.Length > 3 ? (XmlElement)mStore.DocumentElement.SelectSingleNode("reference[@key='" + steps[steps.Length - 2] + "']") : null;
+						XmlElement open = FindCollection(placing != null ? placing.GetAttribute("targetKey") : steps.Length > 1 ? steps[1] : "");
+						if (open != null)
+						{
+							foreach (XmlElement reference in ChildReferences(open))
+								copy.AppendChild(Render(reference, depth));
 						}
 					}
 					break;
