@@ -7,6 +7,9 @@ using LanveTec.ENFramework;
 using LanveTec.ENFramework.Client;
 using Xunit;
 
+// The forms of the client live on one thread: test classes run one after another
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace LanveTec.ENFramework.Client.Tests
 {
 	public class OfflineTests
