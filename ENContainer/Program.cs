@@ -27,6 +27,8 @@ namespace LanveTec.ENFramework.Client
 					configPath = Path.GetFullPath(args[i]);
 			}
 			Directory.CreateDirectory(Path.GetDirectoryName(configPath));
+			// the GUID of the database last reached with this configuration: its offline store, should the login fail
+			string dbGuidPath = configPath + ".dbguid";
 
 			Application.EnableVisualStyles();
 			using (ClientContainerForm form = new ClientContainerForm())
@@ -34,13 +36,14 @@ namespace LanveTec.ENFramework.Client
 				form.Show();
 				try
 				{
-					form.ConnectionView.OpenCentralConnection(null, url, configPath, args[0], args[1], LogModes.None);
+					form.ConnectionView.OpenCentralConnection(File.Exists(dbGuidPath) ? File.ReadAllText(dbGuidPath) : null, url, configPath, args[0], args[1], LogModes.None);
 				}
 				catch (Exception ex)
 				{
 					ErrorReport.Show(ex, "Logging In", null);
 					return 1;
 				}
+				File.WriteAllText(dbGuidPath, ((ENCConnection)form.ConnectionView.Connection).DBGuid);
 				Application.Run(form);
 			}
 			return 0;

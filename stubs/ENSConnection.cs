@@ -252,21 +252,28 @@ namespace LanveTec.ENFramework.Server
 				collections.Add(rootCollection);
 			if (home != null && home != rootCollection)
 				collections.Add(home);
-			// the root, the home collection and their children, with the references that place them
-			List<XmlElement> children = new List<XmlElement>();
-			foreach (XmlElement collection in collections)
+			// the client mirrors the tree below the home collection: it gets all of it, with the
+			// references that place it
+			for (int i = collections.IndexOf(home); home != null && i < collections.Count; i++)
 			{
-				foreach (XmlElement reference in ChildReferences(collection))
+				foreach (XmlElement reference in ChildReferences(collections[i]))
 				{
 					Append(result, Render(reference, "initialize"));
 					XmlElement child = FindCollection(reference.GetAttribute("targetKey"));
-					if (child != null && !collections.Contains(child) && !children.Contains(child))
-						children.Add(child);
+					if (child != null && !collections.Contains(child))
+						collections.Add(child);
 				}
 			}
-			collections.AddRange(children);
+			XmlElement offline = (XmlElement)command.SelectSingleNode("offline");
 			foreach (XmlElement collection in collections)
-				Append(result, Render(collection, "initialize"));
+			{
+				// a collection the client has cached, changed since: the client fetches it again
+				XmlElement cached = offline == null ? null : (XmlElement)offline.SelectSingleNode("*[@key='" + collection.GetAttribute("key") + "']");
+				if (cached != null && cached.GetAttribute("action") != LastActionKey(collection))
+					((XmlElement)result.AppendChild(result.OwnerDocument.CreateElement(collection.LocalName))).SetAttribute("online", collection.GetAttribute("key"));
+				else
+					Append(result, Render(collection, "initialize"));
+			}
 			XmlElement homeParents = Add(result, "homeParents");
 			if (home != null)
 			{
@@ -1191,6 +1198,13 @@ namespace LanveTec.ENFramework.Server
 			return (XmlElement)mStore.DocumentElement.SelectSingleNode("*[@key='" + key + "'][self::collection or self::collectionTypeCollection or self::sectionType]");
 		}
 
+		/// <summary>The key of a collection's last action (transition), as the client keeps it; "" without one.</summary>
+		private static string LastActionKey(XmlElement collection)
+		{
+			XmlNodeList transitions = collection.SelectNodes("transition");
+			return transitions.Count == 0 ? "" : ((XmlElement)transitions[transitions.Count - 1]).GetAttribute("key");
+		}
+
 		private string ParameterValue(string name)
 		{
 			XmlElement parameter = (XmlElement)mStore.DocumentElement.SelectSingleNode("globals/parameter[@name='" + name + "']");
@@ -1275,6 +1289,7 @@ namespace LanveTec.ENFramework.Server
 						// the container is the reference that places the collection
 						XmlElement parent = (XmlElement)mStore.DocumentElement.SelectSingleNode("reference[@targetKey='" + key + "']");
 						copy.SetAttribute("containerKey", parent == null ? "0" : parent.GetAttribute("key"));
+						copy.SetAttribute("lastActionKey", LastActionKey(stored));
 						if (!copy.HasAttribute("lockOwnerKey"))
 						{
 							copy.SetAttribute("lockOwnerKey", "0");
@@ -1319,6 +1334,19 @@ namespace LanveTec.ENFramework.Server
 							XmlElement targetElement = (XmlElement)copy.AppendChild(copy.OwnerDocument.CreateElement("target"));
 							XmlElement summary = Render(target, "lockInfo");
 							targetElement.AppendChild(copy.OwnerDocument.ImportNode(summary, true));
+						}
+					}
+					break;
+				case "nodePath":
+					{
+						// an open node of the tree ("/collection/reference/.../"): with the references inside it
+						string[] steps = stored.GetAttribute("key").Split('/');
+						XmlElement placing = steps.Length > 3 ? (XmlElement)mStore.DocumentElement.SelectSingleNode("reference[@key='" + steps[steps.Length - 2] + "']") : null;
+						XmlElement open = FindCollection(placing != null ? placing.GetAttribute("targetKey") : steps.Length > 1 ? steps[1] : "");
+						if (open != null)
+						{
+							foreach (XmlElement reference in ChildReferences(open))
+								copy.AppendChild(Render(reference, depth));
 						}
 					}
 					break;

@@ -564,6 +564,7 @@ namespace LanveTec.ENFramework.Client
 
 		internal bool CanWorkOffline(string dbGuid, string userName)
 		{
+			mDBGUID = mDBGUID ?? dbGuid;
 			return mOfflineConnection != null && mOfflineConnection.HasOfflinePerson(dbGuid, userName);
 		}
 
@@ -897,6 +898,7 @@ namespace LanveTec.ENFramework.Client
 				newGlobals.LoggedInUserKey = mGlobals.LoggedInUserKey;
 				newGlobals.LoggedInUserHomeCollectionKey = mGlobals.LoggedInUserHomeCollectionKey;
 				newGlobals.LoggedInUserIsAdmin = mGlobals.LoggedInUserIsAdmin;
+				IPerson loggedInPerson = newGlobals.People[((ENCPerson)People[LoggedInUserKey]).AppendData(new XmlDocument().CreateElement("people"), "export")];
 
 				ENCGlobals oldGlobals = mGlobals;
 				mGlobals = newGlobals;
