@@ -58,7 +58,7 @@ namespace LanveTec.ENFramework.Client
 			XmlElement pathElement = (XmlElement)rootNode.SelectSingleNode("path");
 			if (pathElement != null)
 				this.mPath = pathElement.InnerXml;
-			else
+			else if (rootNode.HasAttribute("path"))
 				this.mPath = rootNode.GetAttribute("path");
 
 			if (rootNode.HasAttribute("isOriginal"))
@@ -84,7 +84,6 @@ namespace LanveTec.ENFramework.Client
 			this.mTarget = target;
 			this.mTargetKey = target.Key;
 			this.mIndex = index;
-			this.mPath = "";
 			// offline collections have only the placement they were created with
 			this.mIsOriginal = true;
 			this.mIsOriginalChecked = true;
@@ -168,7 +167,7 @@ namespace LanveTec.ENFramework.Client
 
 		/// <summary>
 		/// The XML of the path within the target that the reference shows
-		/// (&lt;collection&gt; holding the path of the object to show), or an empty string
+		/// (&lt;collection&gt; holding the path of the object to show), or null when it shows the whole target
 		/// </summary>
 		public string Path
 		{

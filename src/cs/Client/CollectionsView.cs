@@ -617,7 +617,7 @@ namespace LanveTec.ENFramework.Client
 				child = child.NextNode;
 				if(delNode.IsSelected)
 					SelectedNode = delNode.Parent;
-				Nodes.Remove(delNode);
+				delNode.Remove();
 			}
 
 			// detect containment cycles, online by the node path and offline by walking the parent nodes
@@ -707,7 +707,7 @@ namespace LanveTec.ENFramework.Client
 					delNode = child;
 					child = child.NextNode;
 					RemoveChildren(delNode);
-					Nodes.Remove(delNode);
+					delNode.Remove();
 				}
 			}
 			while(child != null)
@@ -715,7 +715,7 @@ namespace LanveTec.ENFramework.Client
 				delNode = child;
 				child = child.NextNode;
 				RemoveChildren(delNode);
-				Nodes.Remove(delNode);
+				delNode.Remove();
 			}
 			for(; i < children.Count; i++)
 			{
@@ -747,7 +747,7 @@ namespace LanveTec.ENFramework.Client
 			while(rootNode.FirstNode != null)
 			{
 				RemoveChildren(rootNode.FirstNode);
-				Nodes.Remove(rootNode.FirstNode);
+				rootNode.FirstNode.Remove();
 			}
 		}
 
@@ -845,7 +845,7 @@ namespace LanveTec.ENFramework.Client
 				{
 					while(rootNode.FirstNode != null)
 					{
-						Nodes.Remove(rootNode.FirstNode);
+						rootNode.FirstNode.Remove();
 					}
 				}
 				mCollectionImageList.SetNodeIcon(rootNode);
