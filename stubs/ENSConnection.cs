@@ -430,7 +430,8 @@ namespace LanveTec.ENFramework.Server
 			if (containerPath != null)
 				container = Resolve(containerPath, false)[0];
 			XmlElement data = (XmlElement)command.SelectSingleNode("data");
-			XmlElement copy = (XmlElement)source.CloneNode(data == null || data.GetAttribute("deepCopy") != "false");
+			// the collection's own element whole (its type, sections and grants); its child references are not copied
+			XmlElement copy = (XmlElement)source.CloneNode(true);
 			foreach (XmlElement keyed in copy.SelectNodes("descendant-or-self::*[@key][not(self::collectionType or self::sectionType or self::field or self::fieldType or self::owner or self::annotator or self::transitionType)]"))
 				keyed.SetAttribute("key", NewKey());
 			foreach (XmlElement old in copy.SelectNodes("transition|sectionHistory|noteSections"))
@@ -444,8 +445,14 @@ namespace LanveTec.ENFramework.Server
 				XmlElement newData = FirstElement(data);
 				if (newData != null && newData.HasAttribute("name"))
 					copy.SetAttribute("name", newData.GetAttribute("name"));
+				if (newData != null && newData.HasAttribute("isTemplate"))
+					copy.SetAttribute("isTemplate", newData.GetAttribute("isTemplate"));
 			}
+			// a copy placed beside its original is named as its copy
+			if (container != null && References(container.GetAttribute("key")).Exists(delegate (XmlElement r) { return ReferenceName(r) == copy.GetAttribute("name"); }))
+				copy.SetAttribute("name", copy.GetAttribute("name") + " copy");
 			mStore.DocumentElement.InsertAfter(copy, source);
+			NewTransition(copy, null, false).SetAttribute("name", "Created");
 			if (container != null)
 				Append(result, Render(NewReference(container, copy, copy.GetAttribute("name"), -1), "initialize"));
 			else
@@ -1183,6 +1190,12 @@ namespace LanveTec.ENFramework.Server
 			return References(collection.GetAttribute("key"));
 		}
 
+		private string ReferenceName(XmlElement reference)
+		{
+			XmlElement target = FindCollection(reference.GetAttribute("targetKey"));
+			return reference.HasAttribute("name") || target == null ? reference.GetAttribute("name") : target.GetAttribute("name");
+		}
+
 		private List<XmlElement> References(string collectionKey)
 		{
 			List<XmlElement> result = new List<XmlElement>();
@@ -1242,6 +1255,14 @@ namespace LanveTec.ENFramework.Server
 			XmlElement copy = (XmlElement)stored.CloneNode(true);
 			foreach (XmlNode hidden in copy.SelectNodes("sectionHistory|nodePaths"))
 				copy.RemoveChild(hidden);
+			// each section names the version that created it, as its collection's section history records
+			XmlElement owning = OwningCollection(stored);
+			foreach (XmlElement section in copy.SelectNodes("descendant-or-self::section[not(versionCreated)]"))
+			{
+				XmlElement created = owning == null ? null : (XmlElement)owning.SelectSingleNode("sectionHistory/version[@change='created'][section/@key='" + section.GetAttribute("key") + "']");
+				if (created != null && created.HasAttribute("versionKey"))
+					((XmlElement)section.AppendChild(copy.OwnerDocument.CreateElement("versionCreated"))).SetAttribute("key", created.GetAttribute("versionKey"));
+			}
 			switch (stored.LocalName)
 			{
 				case "collection":
@@ -1294,8 +1315,32 @@ namespace LanveTec.ENFramework.Server
 								copy.SetAttribute("name", target.GetAttribute("name"));
 							XmlElement targetElement = (XmlElement)copy.AppendChild(copy.OwnerDocument.CreateElement("target"));
 							XmlElement summary = Render(target, "lockInfo");
+							if (summary.LocalName == "sectionType" && summary.SelectSingleNode("collection") is XmlElement)
+							{
+								// a section type placed in the tree is sent as its collection holding its sectionType
+								XmlElement collection = (XmlElement)summary.RemoveChild(summary.SelectSingleNode("collection"));
+								foreach (XmlAttribute attribute in summary.Attributes)
+									if (!collection.HasAttribute(attribute.Name))
+										collection.SetAttribute(attribute.Name, attribute.Value);
+								collection.AppendChild(summary);
+								summary = collection;
+							}
 							targetElement.AppendChild(copy.OwnerDocument.ImportNode(summary, true));
 						}
+					}
+					break;
+				case "nodePath":
+					{
+						// an open node lists the child references of its collection: "/collectionKey/" or ".../referenceKey/"
+						string[] groups = stored.GetAttribute("key").Split('/');
+						string key = groups.Length < 2 ? "" : groups[groups.Length - 2];
+						if (groups.Length > 3)
+						{
+							XmlElement placing = (XmlElement)mStore.DocumentElement.SelectSingleNode("reference[@key='" + key + "']");
+							key = placing == null ? "" : placing.GetAttribute("targetKey");
+						}
+						foreach (XmlElement reference in References(key))
+							copy.AppendChild(copy.OwnerDocument.ImportNode(Render(reference, depth), true));
 					}
 					break;
 				case "person":

@@ -11,7 +11,7 @@ namespace LanveTec.ENFramework.Client
     /// The <see cref="ENCObjectCollection&lt;LanveTec.ENFramework.Client.ENCSection&gt;.Resolve"/> method
     /// is overridden to handle resolving deleted sections.
     /// </summary>
-    public class ENCSectionSet : ENCObjectCollection<ISection>, ISectionSet
+    public class ENCSectionSet : ENCObjectCollection<ISection>, ISectionSet, IENContainer
     {
     	private ENCConnection mConnection;
     	private Key mKey;
