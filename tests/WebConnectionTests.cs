@@ -8,9 +8,6 @@ using LanveTec.ENFramework;
 using LanveTec.ENFramework.Client;
 using Xunit;
 
-// Windows Forms under Mono (libgdiplus, fontconfig) is not safe on two threads at once: the test classes run one after another.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace LanveTec.ENFramework.Client.Tests
 {
 	public class WebConnectionTests : IDisposable
