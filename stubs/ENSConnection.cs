@@ -297,9 +297,21 @@ namespace LanveTec.ENFramework.Server
 			if (path == null || data == null)
 				throw new ArgumentException("the setData command names no object or no data");
 			List<XmlElement> targets = Resolve(path, path.LocalName == "nodePath");
+			if (targets.Count == 0 && path.LocalName == "parameter" && path.HasAttribute("name"))
+			{
+				// a system parameter is set by name: the first setting creates it
+				XmlElement parameter = mStore.CreateElement("parameter");
+				parameter.SetAttribute("name", path.GetAttribute("name"));
+				targets.Add(parameter);
+				CheckWritable(parameter);
+				Child(mStore.DocumentElement, "globals").AppendChild(parameter);
+			}
 			if (targets.Count != 1)
 				throw new InvalidOperationException("the object to save was not found: " + path.OuterXml);
 			XmlElement target = targets[0];
+			// a collection type's configuration is kept in the collectionType element of its collection
+			if (target.LocalName == "collectionTypeCollection" && data.LocalName == "collectionType")
+				target = Child(target, "collectionType");
 			CheckWritable(target);
 			XmlElement before = (XmlElement)target.CloneNode(true);
 			Merge(target, data);
@@ -1073,6 +1085,26 @@ namespace LanveTec.ENFramework.Server
 				case "sections":
 					Child(context, name);
 					return context.SelectNodes(name);
+				case "inheritedCollectionGrant":
+				case "inheritedTransitionTypeGrant":
+				case "inheritedAccessTypeGrant":
+				case "inheritedAccessStateGrant":
+					{
+						// the grants of the containers whose security the collection inherits
+						string grantName = char.ToLowerInvariant(name["inherited".Length]) + name.Substring("inherited".Length + 1);
+						XmlDocument inherited = new XmlDocument();
+						inherited.AppendChild(inherited.CreateElement("inherited"));
+						XmlElement current = context;
+						for (int depth = 0; current != null && current.GetAttribute("inheritsSecurity") != "false" && depth < 50; depth++)
+						{
+							XmlElement parent = (XmlElement)mStore.DocumentElement.SelectSingleNode("reference[@targetKey='" + current.GetAttribute("key") + "']");
+							current = parent == null ? null : FindCollection(parent.GetAttribute("collectionKey"));
+							if (current != null)
+								foreach (XmlElement grant in current.SelectNodes(grantName))
+									inherited.DocumentElement.AppendChild(inherited.ImportNode(grant, true));
+						}
+						return inherited.DocumentElement.SelectNodes(grantName);
+					}
 				case "section":
 					if (context.SelectSingleNode("section") == null && context.SelectSingleNode("sectionSetView") != null)
 						return context.SelectNodes("sectionSetView/section");
@@ -1094,7 +1126,18 @@ namespace LanveTec.ENFramework.Server
 				all.Sort(delegate (XmlElement a, XmlElement b) { return Position(a).CompareTo(Position(b)); });
 			List<XmlElement> result = new List<XmlElement>();
 			XmlElement whose = (XmlElement)step.SelectSingleNode("whose");
-			if (step.HasAttribute("key"))
+			if (step.LocalName.EndsWith("Grant") && (step.HasAttribute("key") || (whose != null && whose.HasAttribute("key"))))
+			{
+				// a grant is named by its grantee's key, and by the collection type, state and transition type it names
+				XmlElement named = step.HasAttribute("key") ? step : whose;
+				foreach (XmlElement candidate in all)
+					if (candidate.GetAttribute("targetKey") == named.GetAttribute("key")
+						&& ChildAttribute(candidate, "collectionType", "key") == ChildAttribute(named, "collectionType", "key")
+						&& ChildAttribute(candidate, "collectionType/state", "key") == ChildAttribute(named, "collectionType/state", "key")
+						&& ChildAttribute(candidate, "collectionType/state/transitionType", "key") == ChildAttribute(named, "collectionType/state/transitionType", "key"))
+						result.Add(candidate);
+			}
+			else if (step.HasAttribute("key"))
 			{
 				foreach (XmlElement candidate in all)
 					if (candidate.GetAttribute("key") == step.GetAttribute("key"))
@@ -1256,6 +1299,7 @@ namespace LanveTec.ENFramework.Server
 						// the container is the reference that places the collection
 						XmlElement parent = (XmlElement)mStore.DocumentElement.SelectSingleNode("reference[@targetKey='" + key + "']");
 						copy.SetAttribute("containerKey", parent == null ? "0" : parent.GetAttribute("key"));
+						copy.SetAttribute("autosaveInterval", AutosaveInterval(stored, 0).ToString(CultureInfo.InvariantCulture));
 						if (!copy.HasAttribute("lockOwnerKey"))
 						{
 							copy.SetAttribute("lockOwnerKey", "0");
@@ -1304,6 +1348,22 @@ namespace LanveTec.ENFramework.Server
 					return SessionData(stored);
 			}
 			return copy;
+		}
+
+		/// <summary>
+		/// The autosave interval in force for a collection: the shortest of its own maximum and the interval
+		/// of the collection that holds it, where either is set (0: none).
+		/// </summary>
+		private int AutosaveInterval(XmlElement collection, int depth)
+		{
+			int own;
+			int.TryParse(collection.GetAttribute("maxAutosaveInterval"), out own);
+			XmlElement reference = (XmlElement)mStore.DocumentElement.SelectSingleNode("reference[@targetKey='" + collection.GetAttribute("key") + "']");
+			XmlElement parent = reference == null || depth > 50 ? null : FindCollection(reference.GetAttribute("collectionKey"));
+			int inherited = parent == null ? 0 : AutosaveInterval(parent, depth + 1);
+			if (inherited > 0 && (own == 0 || inherited < own))
+				return inherited;
+			return own;
 		}
 
 		private XmlElement PersonData(XmlElement person)

@@ -88,7 +88,8 @@ namespace LanveTec.ENFramework.Client
 
 		public virtual string Description()
 		{
-			return Description(DescriptionUsages.None);
+			// not through Description(flags): an override of it may fall back on this one
+			return DescriptionNoun + " \"" + Name + "\"";
 		}
 
 		public virtual string Description(DescriptionUsages flags)

@@ -38,7 +38,7 @@ namespace LanveTec.ENFramework.Client
       if (transitionType == null)
         throw new ArgumentNullException("transitionType");
 
-      if (Container.PrivilegeLevel != LanveTec.ENFramework.PrivilegeLevel.CHANGE_PRIVILEGES)
+      if (Container.PrivilegeLevel < LanveTec.ENFramework.PrivilegeLevel.CHANGE_PRIVILEGES)
         throw new System.Security.SecurityException(string.Format("the currently " +
           "logged in user does not have permission to change " +
           "the privileges of {0}", Container.Description()));
