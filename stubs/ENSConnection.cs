@@ -18,6 +18,7 @@ namespace LanveTec.ENFramework.Server
 	{
 		private static readonly object FileLock = new object();
 		private static string publicKey;
+		private static RSACryptoServiceProvider keyPair;
 
 		private XmlDocument mStore;
 		private string mPath;
@@ -125,10 +126,9 @@ namespace LanveTec.ENFramework.Server
 		{
 			if (publicKey == null)
 			{
-				using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(1024))
-				{
-					publicKey = Convert.ToBase64String(rsa.ExportCspBlob(false));
-				}
+				// the key pair stays with the business tier, which decrypts the passwords a client saves
+				keyPair = new RSACryptoServiceProvider(1024);
+				publicKey = Convert.ToBase64String(keyPair.ExportCspBlob(false));
 			}
 			return publicKey;
 		}
@@ -313,6 +313,11 @@ namespace LanveTec.ENFramework.Server
 			if (target.LocalName == "collectionTypeCollection" && data.LocalName == "collectionType")
 				target = Child(target, "collectionType");
 			CheckWritable(target);
+			if (target.LocalName == "person" && data.HasAttribute("password"))
+			{
+				GetPublicKey();
+				data.SetAttribute("password", System.Text.Encoding.Unicode.GetString(keyPair.Decrypt(Convert.FromBase64String(data.GetAttribute("password")), false)));
+			}
 			XmlElement before = (XmlElement)target.CloneNode(true);
 			Merge(target, data);
 			if (target.LocalName == "section")
@@ -377,6 +382,8 @@ namespace LanveTec.ENFramework.Server
 				default:
 					{
 						XmlElement parent = container ?? Child(mStore.DocumentElement, "globals");
+						if (parent.LocalName == "collectionTypeCollection")
+							parent = Child(parent, "collectionType");
 						created = (XmlElement)parent.AppendChild(mStore.CreateElement(type));
 						created.SetAttribute("key", NewKey());
 						if (data != null)
@@ -389,6 +396,9 @@ namespace LanveTec.ENFramework.Server
 							if (data.HasAttribute("position"))
 								Place(created, int.Parse(data.GetAttribute("position")));
 						}
+						// the new object comes last among its kind, unless the data placed it
+						if (data == null || !data.HasAttribute("position"))
+							Renumber(parent, type);
 						Append(result, Render(created, "initialize"));
 					}
 					break;
@@ -977,7 +987,7 @@ namespace LanveTec.ENFramework.Server
 			XmlElement collection = OwningCollection(target);
 			if (collection == null)
 			{
-				if (target.LocalName != "nodePath" && mPerson.GetAttribute("isAdministrator") != "true" && target.LocalName != "person")
+				if (target.LocalName != "nodePath" && mPerson.GetAttribute("isAdministrator") != "true" && target != mPerson)
 					throw new UnauthorizedAccessException("only an administrator may change the " + target.LocalName + " \"" + target.GetAttribute("name") + "\"");
 				return;
 			}
@@ -1110,6 +1120,9 @@ namespace LanveTec.ENFramework.Server
 						return context.SelectNodes("sectionSetView/section");
 					return context.SelectNodes("section");
 				default:
+					// a collection type's states, content types, commands... are kept in its collectionType element
+					if (context.LocalName == "collectionTypeCollection" && context.SelectSingleNode(name) == null)
+						return context.SelectNodes("collectionType/" + name);
 					return context.SelectNodes(name);
 			}
 		}
@@ -1369,7 +1382,9 @@ namespace LanveTec.ENFramework.Server
 		private XmlElement PersonData(XmlElement person)
 		{
 			XmlElement copy = (XmlElement)person.CloneNode(false);
-			copy.RemoveAttribute("password");
+			// the password goes only to its owner and to administrators, who send it back when they save the person
+			if (mPerson != person && mPerson.GetAttribute("isAdministrator") != "true")
+				copy.RemoveAttribute("password");
 			return copy;
 		}
 
