@@ -1298,6 +1298,9 @@ namespace LanveTec.ENFramework.Server
 			XmlElement copy = (XmlElement)stored.CloneNode(true);
 			foreach (XmlNode hidden in copy.SelectNodes("sectionHistory|nodePaths"))
 				copy.RemoveChild(hidden);
+			// an in box's sections come with their count, which tells the client that they are all there
+			foreach (XmlElement inboxSections in copy.SelectNodes("self::inBox/sections|inBox/sections"))
+				inboxSections.SetAttribute("sectionCount", inboxSections.SelectNodes("section").Count.ToString(CultureInfo.InvariantCulture));
 			switch (stored.LocalName)
 			{
 				case "collection":

@@ -5,7 +5,7 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface IInbox : IENContainer, IENNamedObject, IENSectionContainer, IENSectionSetRoot
+	public interface IInbox : IENContainer, IENNamedObject, IENSectionContainer, IENSectionSetRoot, IENSectionSetHost
 	{
 	}
 }
