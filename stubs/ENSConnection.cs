@@ -18,6 +18,7 @@ namespace LanveTec.ENFramework.Server
 	{
 		private static readonly object FileLock = new object();
 		private static string publicKey;
+		private static RSACryptoServiceProvider keyPair;
 
 		private XmlDocument mStore;
 		private string mPath;
@@ -125,10 +126,9 @@ namespace LanveTec.ENFramework.Server
 		{
 			if (publicKey == null)
 			{
-				using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(1024))
-				{
-					publicKey = Convert.ToBase64String(rsa.ExportCspBlob(false));
-				}
+				// the key pair stays with the business tier, which decrypts the passwords a client saves
+				keyPair = new RSACryptoServiceProvider(1024);
+				publicKey = Convert.ToBase64String(keyPair.ExportCspBlob(false));
 			}
 			return publicKey;
 		}
@@ -304,10 +304,27 @@ namespace LanveTec.ENFramework.Server
 			if (path == null || data == null)
 				throw new ArgumentException("the setData command names no object or no data");
 			List<XmlElement> targets = Resolve(path, path.LocalName == "nodePath");
+			if (targets.Count == 0 && path.LocalName == "parameter" && path.HasAttribute("name"))
+			{
+				// a system parameter is set by name: the first setting creates it
+				XmlElement parameter = mStore.CreateElement("parameter");
+				parameter.SetAttribute("name", path.GetAttribute("name"));
+				targets.Add(parameter);
+				CheckWritable(parameter);
+				Child(mStore.DocumentElement, "globals").AppendChild(parameter);
+			}
 			if (targets.Count != 1)
 				throw new InvalidOperationException("the object to save was not found: " + path.OuterXml);
 			XmlElement target = targets[0];
+			// a collection type's configuration is kept in the collectionType element of its collection
+			if (target.LocalName == "collectionTypeCollection" && data.LocalName == "collectionType")
+				target = Child(target, "collectionType");
 			CheckWritable(target);
+			if (target.LocalName == "person" && data.HasAttribute("password"))
+			{
+				GetPublicKey();
+				data.SetAttribute("password", System.Text.Encoding.Unicode.GetString(keyPair.Decrypt(Convert.FromBase64String(data.GetAttribute("password")), false)));
+			}
 			// a section's cell (an object, named by its field's key) is saved as a change of its section
 			XmlElement section = target.LocalName == "object" ? (XmlElement)target.ParentNode : target;
 			XmlElement before = (XmlElement)section.CloneNode(true);
@@ -995,7 +1012,7 @@ namespace LanveTec.ENFramework.Server
 			XmlElement collection = OwningCollection(target);
 			if (collection == null)
 			{
-				if (target.LocalName != "nodePath" && mPerson.GetAttribute("isAdministrator") != "true" && target.LocalName != "person")
+				if (target.LocalName != "nodePath" && mPerson.GetAttribute("isAdministrator") != "true" && target != mPerson)
 					throw new UnauthorizedAccessException("only an administrator may change the " + target.LocalName + " \"" + target.GetAttribute("name") + "\"");
 				return;
 			}
@@ -1103,6 +1120,26 @@ namespace LanveTec.ENFramework.Server
 				case "sections":
 					Child(context, name);
 					return context.SelectNodes(name);
+				case "inheritedCollectionGrant":
+				case "inheritedTransitionTypeGrant":
+				case "inheritedAccessTypeGrant":
+				case "inheritedAccessStateGrant":
+					{
+						// the grants of the containers whose security the collection inherits
+						string grantName = char.ToLowerInvariant(name["inherited".Length]) + name.Substring("inherited".Length + 1);
+						XmlDocument inherited = new XmlDocument();
+						inherited.AppendChild(inherited.CreateElement("inherited"));
+						XmlElement current = context;
+						for (int depth = 0; current != null && current.GetAttribute("inheritsSecurity") != "false" && depth < 50; depth++)
+						{
+							XmlElement parent = (XmlElement)mStore.DocumentElement.SelectSingleNode("reference[@targetKey='" + current.GetAttribute("key") + "']");
+							current = parent == null ? null : FindCollection(parent.GetAttribute("collectionKey"));
+							if (current != null)
+								foreach (XmlElement grant in current.SelectNodes(grantName))
+									inherited.DocumentElement.AppendChild(inherited.ImportNode(grant, true));
+						}
+						return inherited.DocumentElement.SelectNodes(grantName);
+					}
 				case "section":
 					// a section type's sections (its default data) are those of its collection
 					if (context.LocalName == "sectionType" && context.SelectSingleNode("collection") != null)
@@ -1111,6 +1148,9 @@ namespace LanveTec.ENFramework.Server
 						return context.SelectNodes("sectionSetView/section");
 					return context.SelectNodes("section");
 				default:
+					// a collection type's states, content types, commands... are kept in its collectionType element
+					if (context.LocalName == "collectionTypeCollection" && context.SelectSingleNode(name) == null)
+						return context.SelectNodes("collectionType/" + name);
 					return context.SelectNodes(name);
 			}
 		}
@@ -1127,7 +1167,18 @@ namespace LanveTec.ENFramework.Server
 				all.Sort(delegate (XmlElement a, XmlElement b) { return Position(a).CompareTo(Position(b)); });
 			List<XmlElement> result = new List<XmlElement>();
 			XmlElement whose = (XmlElement)step.SelectSingleNode("whose");
-			if (step.HasAttribute("key"))
+			if (step.LocalName.EndsWith("Grant") && (step.HasAttribute("key") || (whose != null && whose.HasAttribute("key"))))
+			{
+				// a grant is named by its grantee's key, and by the collection type, state and transition type it names
+				XmlElement named = step.HasAttribute("key") ? step : whose;
+				foreach (XmlElement candidate in all)
+					if (candidate.GetAttribute("targetKey") == named.GetAttribute("key")
+						&& ChildAttribute(candidate, "collectionType", "key") == ChildAttribute(named, "collectionType", "key")
+						&& ChildAttribute(candidate, "collectionType/state", "key") == ChildAttribute(named, "collectionType/state", "key")
+						&& ChildAttribute(candidate, "collectionType/state/transitionType", "key") == ChildAttribute(named, "collectionType/state/transitionType", "key"))
+						result.Add(candidate);
+			}
+			else if (step.HasAttribute("key"))
 			{
 				foreach (XmlElement candidate in all)
 					if ((candidate.LocalName == "object" ? ChildAttribute(candidate, "field", "key") : candidate.GetAttribute("key")) == step.GetAttribute("key"))
@@ -1296,6 +1347,9 @@ namespace LanveTec.ENFramework.Server
 				if (created != null && created.HasAttribute("versionKey"))
 					((XmlElement)section.AppendChild(copy.OwnerDocument.CreateElement("versionCreated"))).SetAttribute("key", created.GetAttribute("versionKey"));
 			}
+			// an in box's sections come with their count, which tells the client that they are all there
+			foreach (XmlElement inboxSections in copy.SelectNodes("self::inBox/sections|inBox/sections"))
+				inboxSections.SetAttribute("sectionCount", inboxSections.SelectNodes("section").Count.ToString(CultureInfo.InvariantCulture));
 			switch (stored.LocalName)
 			{
 				case "collection":
@@ -1311,6 +1365,7 @@ namespace LanveTec.ENFramework.Server
 						XmlElement parent = (XmlElement)mStore.DocumentElement.SelectSingleNode("reference[@targetKey='" + key + "']");
 						copy.SetAttribute("containerKey", parent == null ? "0" : parent.GetAttribute("key"));
 						copy.SetAttribute("lastActionKey", LastActionKey(stored));
+						copy.SetAttribute("autosaveInterval", AutosaveInterval(stored, 0).ToString(CultureInfo.InvariantCulture));
 						if (!copy.HasAttribute("lockOwnerKey"))
 						{
 							copy.SetAttribute("lockOwnerKey", "0");
@@ -1389,10 +1444,28 @@ namespace LanveTec.ENFramework.Server
 			return copy;
 		}
 
+		/// <summary>
+		/// The autosave interval in force for a collection: the shortest of its own maximum and the interval
+		/// of the collection that holds it, where either is set (0: none).
+		/// </summary>
+		private int AutosaveInterval(XmlElement collection, int depth)
+		{
+			int own;
+			int.TryParse(collection.GetAttribute("maxAutosaveInterval"), out own);
+			XmlElement reference = (XmlElement)mStore.DocumentElement.SelectSingleNode("reference[@targetKey='" + collection.GetAttribute("key") + "']");
+			XmlElement parent = reference == null || depth > 50 ? null : FindCollection(reference.GetAttribute("collectionKey"));
+			int inherited = parent == null ? 0 : AutosaveInterval(parent, depth + 1);
+			if (inherited > 0 && (own == 0 || inherited < own))
+				return inherited;
+			return own;
+		}
+
 		private XmlElement PersonData(XmlElement person)
 		{
 			XmlElement copy = (XmlElement)person.CloneNode(false);
-			copy.RemoveAttribute("password");
+			// the password goes only to its owner and to administrators, who send it back when they save the person
+			if (mPerson != person && mPerson.GetAttribute("isAdministrator") != "true")
+				copy.RemoveAttribute("password");
 			return copy;
 		}
 
