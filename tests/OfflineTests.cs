@@ -7,7 +7,6 @@ using LanveTec.ENFramework;
 using LanveTec.ENFramework.Client;
 using Xunit;
 
-// The forms of the client live on one thread: test classes run one after another
 
 namespace LanveTec.ENFramework.Client.Tests
 {
