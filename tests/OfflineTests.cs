@@ -7,7 +7,6 @@ using LanveTec.ENFramework;
 using LanveTec.ENFramework.Client;
 using Xunit;
 
-
 namespace LanveTec.ENFramework.Client.Tests
 {
 	public class OfflineTests
