@@ -328,7 +328,14 @@ namespace LanveTec.ENFramework.Server
 			// a section's cell (an object, named by its field's key) is saved as a change of its section
 			XmlElement section = target.LocalName == "object" ? (XmlElement)target.ParentNode : target;
 			XmlElement before = (XmlElement)section.CloneNode(true);
+			string oldPosition = target.GetAttribute("position");
 			Merge(target, data);
+			// a box saved at another position moves there among its sibling boxes
+			if (target.LocalName == "box" && data.HasAttribute("position") && data.GetAttribute("position") != oldPosition)
+			{
+				Place(target, int.Parse(data.GetAttribute("position")));
+				Renumber((XmlElement)target.ParentNode, "box");
+			}
 			if (section.LocalName == "section")
 			{
 				MarkChangedCells(before, section);
@@ -406,8 +413,7 @@ namespace LanveTec.ENFramework.Server
 								Place(created, int.Parse(data.GetAttribute("position")));
 						}
 						// the new object comes last among its kind, unless the data placed it
-						if (data == null || !data.HasAttribute("position"))
-							Renumber(parent, type);
+						Renumber(parent, type);
 						Append(result, Render(created, "initialize"));
 					}
 					break;
@@ -441,7 +447,11 @@ namespace LanveTec.ENFramework.Server
 						Renumber(parent, "section");
 						break;
 					default:
-						target.ParentNode.RemoveChild(target);
+						XmlElement container = (XmlElement)target.ParentNode;
+						container.RemoveChild(target);
+						// the objects that followed a removed ordered object move up
+						if (target.HasAttribute("position"))
+							Renumber(container, target.LocalName);
 						break;
 				}
 			}
@@ -657,6 +667,8 @@ namespace LanveTec.ENFramework.Server
 				foreach (XmlElement section in notes.SelectNodes("section"))
 					Append(result, section);
 			}
+			// the answer tells how many sections have notes, as the client reads when it has not counted them yet
+			result.SetAttribute("noteSectionCount", (notes == null ? 0 : notes.SelectNodes("section").Count).ToString(CultureInfo.InvariantCulture));
 		}
 
 		private void SaveNotes(XmlElement command, XmlElement result)
@@ -812,6 +824,29 @@ namespace LanveTec.ENFramework.Server
 				created.AppendChild(mStore.CreateElement("collectionType"));
 			foreach (XmlElement section in created.SelectNodes("sectionSetView/section"))
 				section.SetAttribute("key", NewKey());
+			if (nodeName == "sectionType" && created.SelectSingleNode("form") == null)
+			{
+				// a new section type is kept as the sample's are: its collection holds its default section; it has a form of one box
+				XmlElement sections = (XmlElement)Child(created, "collection").AppendChild(created.SelectSingleNode("sectionSetView"));
+				if (sections.SelectSingleNode("section") == null)
+				{
+					XmlElement section = Add(sections, "section");
+					section.SetAttribute("key", NewKey());
+					section.SetAttribute("name", created.GetAttribute("name"));
+					section.SetAttribute("position", "1");
+					section.SetAttribute("active", "true");
+					Add(section, "sectionType").SetAttribute("key", created.GetAttribute("key"));
+				}
+				XmlElement form = Add(created, "form");
+				form.SetAttribute("key", NewKey());
+				form.SetAttribute("name", "Form");
+				form.SetAttribute("position", "1");
+				XmlElement box = Add(form, "box");
+				box.SetAttribute("key", NewKey());
+				box.SetAttribute("name", created.GetAttribute("name"));
+				box.SetAttribute("position", "1");
+				box.SetAttribute("orientation", "vertical");
+			}
 			mStore.DocumentElement.AppendChild(created);
 			NewTransition(created, null, false).SetAttribute("name", "Created");
 			return created;
@@ -1118,6 +1153,9 @@ namespace LanveTec.ENFramework.Server
 					return context.SelectNodes("inBox");
 				case "sectionSetView":
 				case "sections":
+					// a section type's section set is that of its collection
+					if (context.LocalName == "sectionType" && context.SelectSingleNode("collection") != null)
+						context = (XmlElement)context.SelectSingleNode("collection");
 					Child(context, name);
 					return context.SelectNodes(name);
 				case "inheritedCollectionGrant":
@@ -1339,6 +1377,10 @@ namespace LanveTec.ENFramework.Server
 			XmlElement copy = (XmlElement)stored.CloneNode(true);
 			foreach (XmlNode hidden in copy.SelectNodes("sectionHistory|nodePaths"))
 				copy.RemoveChild(hidden);
+			// a section type's collection bears the section type's name, owner and flags
+			if (stored.LocalName == "sectionType" && copy.SelectSingleNode("collection") is XmlElement)
+				foreach (XmlAttribute attribute in stored.Attributes)
+					((XmlElement)copy.SelectSingleNode("collection")).SetAttribute(attribute.Name, attribute.Value);
 			// each section names the version that created it, as its collection's section history records
 			XmlElement owning = OwningCollection(stored);
 			foreach (XmlElement section in copy.SelectNodes("descendant-or-self::section[sectionType][not(versionCreated)]"))
