@@ -3,7 +3,7 @@ using System.Xml;
 
 namespace LanveTec.ENFramework.Client
 {
-	internal sealed partial class ENCBox
+	internal sealed partial class ENCBox : IENContainer
 	{
 		/// <summary>
 		/// Reads a box of a section form from its element: its sizes (in twips), weight, orientation,
