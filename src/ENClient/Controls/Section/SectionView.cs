@@ -663,6 +663,7 @@ namespace LanveTec.ENFramework.Client
 				containerBox.RemoveBox(boxArea.Box);
 				SelectedBoxArea = null;
 				SelectedBoxArea = containerBox;
+				ShowBoxProperties(containerBox);
 				InvalidateMenus();
 			}
 			catch (Exception error)
@@ -1168,6 +1169,7 @@ namespace LanveTec.ENFramework.Client
 							try
 							{
 								ValidateMenus(boxArea);
+								mSectionSetView.ContextMenuStrip.Close();
 								this.BoxesMenu.Show(((Control)sender), e.Location);
 							}
 							catch(Exception error)
