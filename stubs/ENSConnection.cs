@@ -812,6 +812,27 @@ namespace LanveTec.ENFramework.Server
 				created.AppendChild(mStore.CreateElement("collectionType"));
 			foreach (XmlElement section in created.SelectNodes("sectionSetView/section"))
 				section.SetAttribute("key", NewKey());
+			// a new section type comes with its default data, a section of its own type in its collection, and a form whose box lays out its fields
+			if (nodeName == "sectionType" && created.SelectSingleNode("collection/sectionSetView/section") == null)
+			{
+				XmlElement section = Add(Child(Child(created, "collection"), "sectionSetView"), "section");
+				section.SetAttribute("key", NewKey());
+				section.SetAttribute("name", created.GetAttribute("name"));
+				section.SetAttribute("position", "1");
+				Add(section, "sectionType").SetAttribute("key", created.GetAttribute("key"));
+				if (created.SelectSingleNode("form") == null)
+				{
+					XmlElement form = Add(created, "form");
+					form.SetAttribute("key", NewKey());
+					form.SetAttribute("name", "Form");
+					form.SetAttribute("position", "1");
+					XmlElement box = Add(form, "box");
+					box.SetAttribute("key", NewKey());
+					box.SetAttribute("name", created.GetAttribute("name"));
+					box.SetAttribute("position", "1");
+					box.SetAttribute("orientation", "vertical");
+				}
+			}
 			mStore.DocumentElement.AppendChild(created);
 			NewTransition(created, null, false).SetAttribute("name", "Created");
 			return created;
@@ -1357,6 +1378,9 @@ namespace LanveTec.ENFramework.Server
 				case "sectionType":
 					{
 						string key = stored.GetAttribute("key");
+						// a collection type's collectionType element carries its own key, as the client writes it: a collection type is of its own type
+						if (stored.LocalName == "collectionTypeCollection" && copy.SelectSingleNode("collectionType") is XmlElement)
+							((XmlElement)copy.SelectSingleNode("collectionType")).SetAttribute("key", key);
 						copy.SetAttribute("privilegeLevel", ((int)PrivilegeOf(stored)).ToString(CultureInfo.InvariantCulture));
 						copy.SetAttribute("hasChildren", References(key).Count > 0 ? "true" : "false");
 						copy.SetAttribute("inboxSectionCount", stored.SelectNodes("inBox/sections/section").Count.ToString(CultureInfo.InvariantCulture));
