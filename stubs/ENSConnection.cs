@@ -1381,6 +1381,14 @@ namespace LanveTec.ENFramework.Server
 						// a collection type's collectionType element carries its own key, as the client writes it: a collection type is of its own type
 						if (stored.LocalName == "collectionTypeCollection" && copy.SelectSingleNode("collectionType") is XmlElement)
 							((XmlElement)copy.SelectSingleNode("collectionType")).SetAttribute("key", key);
+						// a section type's collection is the section type: it bears the type's name, where a rename lands, and its other attributes where it has none
+						if (stored.LocalName == "sectionType" && copy.SelectSingleNode("collection") is XmlElement)
+						{
+							XmlElement typeCollection = (XmlElement)copy.SelectSingleNode("collection");
+							foreach (XmlAttribute attribute in copy.Attributes)
+								if (!typeCollection.HasAttribute(attribute.Name) || attribute.Name == "name")
+									typeCollection.SetAttribute(attribute.Name, attribute.Value);
+						}
 						copy.SetAttribute("privilegeLevel", ((int)PrivilegeOf(stored)).ToString(CultureInfo.InvariantCulture));
 						copy.SetAttribute("hasChildren", References(key).Count > 0 ? "true" : "false");
 						copy.SetAttribute("inboxSectionCount", stored.SelectNodes("inBox/sections/section").Count.ToString(CultureInfo.InvariantCulture));
