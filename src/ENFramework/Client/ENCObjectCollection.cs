@@ -179,7 +179,7 @@ namespace LanveTec.ENFramework.Client
 		{
 			if (newObject is IENOrderedObject && newPosition >= 0)
 			{
-				for (int i = this.Count - 1; i >= newPosition; i--)
+				for (int i = this.mCount - 1; i >= newPosition; i--)
 				{
 					if (this.mItemsByIndex.ContainsKey(i))
 					{
