@@ -5,7 +5,7 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface IState : IENConfigurationObject, IENNamedObject
+	public interface IState : IENConfigurationObject, IENNamedObject, IENContainer
 	{
 		AnnotationLevel NewAnnotationLevel { get; set; }
 		ITransitionTypes TransitionTypes { get; }

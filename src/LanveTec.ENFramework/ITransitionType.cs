@@ -5,7 +5,7 @@ using LanveTec.ENFramework.Client;
 
 namespace LanveTec.ENFramework
 {
-	public interface ITransitionType : IENNamedKeyedObject, IENOrderedObject
+	public interface ITransitionType : IENNamedKeyedObject, IENOrderedObject, IENContainer
 	{
 		IState TargetState { get; }
 		XmlElement AppendData(XmlElement rootNode, string depth);
