@@ -822,9 +822,6 @@ namespace LanveTec.ENFramework.Server
 				created.AppendChild(mStore.CreateElement("sectionSetView"));
 			if (nodeName == "collectionTypeCollection" && created.SelectSingleNode("collectionType") == null)
 				created.AppendChild(mStore.CreateElement("collectionType"));
-			// a collection type's element names the type itself, as the client writes it
-			if (nodeName == "collectionTypeCollection")
-				((XmlElement)created.SelectSingleNode("collectionType")).SetAttribute("key", created.GetAttribute("key"));
 			foreach (XmlElement section in created.SelectNodes("sectionSetView/section"))
 				section.SetAttribute("key", NewKey());
 			if (nodeName == "sectionType" && created.SelectSingleNode("form") == null)
