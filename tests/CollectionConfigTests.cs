@@ -9,6 +9,7 @@ using LanveTec.Controls;
 using LanveTec.ENFramework;
 using LanveTec.ENFramework.Client;
 using Xunit;
+using static LanveTec.ENFramework.Client.Tests.Driver;
 
 namespace LanveTec.ENFramework.Client.Tests
 {
@@ -21,37 +22,6 @@ namespace LanveTec.ENFramework.Client.Tests
 	{
 		const string ProjectsPath = "<collection key=\"100\"><reference key=\"112\"/></collection>";
 		const string ConfigurationPath = "<collection key=\"100\"><reference key=\"116\"/></collection>";
-
-		static ClientContainerForm Open(string config, string user)
-		{
-			Directory.CreateDirectory(Path.GetDirectoryName(config));
-			ClientContainerForm form = new ClientContainerForm();
-			form.Show();
-			form.ConnectionView.OpenCentralConnection(null, null, config, user, user, LogModes.NonInteractive);
-			return form;
-		}
-
-		static object New(string typeName)
-		{
-			return Activator.CreateInstance(typeof(ConnectionView).Assembly.GetType("LanveTec.ENFramework.Client." + typeName), true);
-		}
-
-		static object Call(object target, string method, params object[] args)
-		{
-			try
-			{
-				return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
-			}
-			catch (TargetInvocationException e)
-			{
-				throw e.InnerException;
-			}
-		}
-
-		static T Field<T>(object target, string name)
-		{
-			return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-		}
 
 		/// <summary>Runs an action on the form of a type that opens (modally) while the test goes on.</summary>
 		static void WhenShown(string typeName, Action<Form> action)

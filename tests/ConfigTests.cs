@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using LanveTec.ENFramework;
 using LanveTec.ENFramework.Client;
 using Xunit;
+using static LanveTec.ENFramework.Client.Tests.Driver;
 
 
 namespace LanveTec.ENFramework.Client.Tests
@@ -28,29 +29,6 @@ namespace LanveTec.ENFramework.Client.Tests
 		static ClientContainerForm Open(string config, string user)
 		{
 			return Open(config, user, user);
-		}
-
-		// the dialogs and their handlers are internal to the client: they are reached by name
-		static object New(string typeName)
-		{
-			return Activator.CreateInstance(typeof(ConnectionView).Assembly.GetType("LanveTec.ENFramework.Client." + typeName), true);
-		}
-
-		static object Call(object target, string method, params object[] args)
-		{
-			try
-			{
-				return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
-			}
-			catch (TargetInvocationException e)
-			{
-				throw e.InnerException;
-			}
-		}
-
-		static T Field<T>(object target, string name)
-		{
-			return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 		}
 
 		static ITransitionType TransitionType(IConnection connection, string name)

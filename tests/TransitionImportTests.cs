@@ -6,6 +6,7 @@ using System.Xml;
 using LanveTec.ENFramework;
 using LanveTec.ENFramework.Client;
 using Xunit;
+using static LanveTec.ENFramework.Client.Tests.Driver;
 
 namespace LanveTec.ENFramework.Client.Tests
 {
@@ -14,11 +15,6 @@ namespace LanveTec.ENFramework.Client.Tests
 	/// </summary>
 	public class TransitionImportTests
 	{
-		private static T Field<T>(object o, string name)
-		{
-			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
-
 		/// <summary>
 		/// Opens the main window as user, showing the collection with the given key.
 		/// The section pane is left out: these jobs are about the collection's menus.

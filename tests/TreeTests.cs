@@ -7,6 +7,7 @@ using System.Xml;
 using LanveTec.ENFramework;
 using LanveTec.ENFramework.Client;
 using Xunit;
+using static LanveTec.ENFramework.Client.Tests.Driver;
 
 namespace LanveTec.ENFramework.Client.Tests
 {
@@ -18,14 +19,6 @@ namespace LanveTec.ENFramework.Client.Tests
 	{
 		const string ProjectsPath = "<collection key=\"100\"><reference key=\"112\"/></collection>";
 		const string Experiment1Path = "<collection key=\"100\"><reference key=\"112\"><reference key=\"113\"/></reference></collection>";
-
-		static ClientContainerForm Open(string config, string user)
-		{
-			ClientContainerForm form = new ClientContainerForm();
-			form.Show();
-			form.ConnectionView.OpenCentralConnection(null, null, config, user, user, LogModes.NonInteractive);
-			return form;
-		}
 
 		static string NewConfig()
 		{
