@@ -28,8 +28,10 @@ namespace LanveTec.ENFramework.Client
 		{
 		}
 
+		/// <summary>A click runs the command, on the form tool strip as in the command menu.</summary>
 		public void GetStyle(object sender, ToolGetTypeEventArgs e)
 		{
+			e.ToolType = ToolType.ButtonOnly;
 		}
 
 		public void LoadMenus(object sender, ToolMenuLoadEventArgs e)

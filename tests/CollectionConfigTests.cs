@@ -130,7 +130,14 @@ namespace LanveTec.ENFramework.Client.Tests
 				Assert.True(((ENCCollection)added).CanAddOriginal(CollectionType(view.Connection, "Experiment"), false));
 				view.ShowPath("<collection key=\"100\"><reference key=\"112\"><reference key=\"" + added.Container.Key + "\"/></reference></collection>");
 				ToolStrip formTools = (ToolStrip)view.Controls.Find("toolStrip1", true)[0];
-				Assert.Contains(formTools.Items.Cast<ToolStripItem>(), i => i.Tag == show && i.Text == "Show");
+				ToolStripItem tool = formTools.Items.Cast<ToolStripItem>().Single(i => i.Tag == show && i.Text == "Show");
+
+				// a click on the form tool runs its command on the collection shown (the log takes its message)
+				string log = Path.Combine(Path.GetDirectoryName(config), "client.log");
+				((ENCConnection)view.Connection).Log.Open(log);
+				tool.PerformClick();
+				((ENCConnection)view.Connection).Log.Close();
+				Assert.Contains("The command \"Show\" ran on ", File.ReadAllText(log));
 			}
 		}
 
