@@ -330,6 +330,9 @@ namespace LanveTec.ENFramework.Server
 			XmlElement before = (XmlElement)section.CloneNode(true);
 			string oldPosition = target.GetAttribute("position");
 			Merge(target, data);
+			// an annotation added to a version is dated when it is saved, as that of a new version is
+			if (target.LocalName == "transition" && target.SelectSingleNode("annotation") != null && !target.HasAttribute("annotationDate"))
+				SetDate(target, "annotationDate", "annotationTimeZoneBias");
 			// a box saved at another position moves there among its sibling boxes
 			if (target.LocalName == "box" && data.HasAttribute("position") && data.GetAttribute("position") != oldPosition)
 			{
@@ -493,7 +496,7 @@ namespace LanveTec.ENFramework.Server
 			if (container != null && References(container.GetAttribute("key")).Exists(delegate (XmlElement r) { return ReferenceName(r) == copy.GetAttribute("name"); }))
 				copy.SetAttribute("name", copy.GetAttribute("name") + " copy");
 			mStore.DocumentElement.InsertAfter(copy, source);
-			NewTransition(copy, null, false).SetAttribute("name", "Created");
+			NewFirstVersion(copy);
 			if (container != null)
 				Append(result, Render(NewReference(container, copy, copy.GetAttribute("name"), -1), "initialize"));
 			else
@@ -812,9 +815,9 @@ namespace LanveTec.ENFramework.Server
 				created.SetAttribute("key", created.GetAttribute("key"));
 			}
 			created.RemoveAttribute("offlineKey");
-			// an imported collection names its type; the client's create command gives the type's key, which stands
+			// an imported or reconciled collection names its type too; the client's create command gives the type's key, which stands
 			if (nodeName == "collection")
-				foreach (XmlElement named in created.SelectNodes("collectionType[not(@key)][../collectionType/@key]"))
+				foreach (XmlElement named in created.SelectNodes("collectionType[following-sibling::collectionType]"))
 					created.RemoveChild(named);
 			if (nodeName == "collection" && created.SelectSingleNode("collectionType") == null)
 				throw new ArgumentException("a new collection needs a collection type");
@@ -848,8 +851,24 @@ namespace LanveTec.ENFramework.Server
 				box.SetAttribute("orientation", "vertical");
 			}
 			mStore.DocumentElement.AppendChild(created);
-			NewTransition(created, null, false).SetAttribute("name", "Created");
+			NewFirstVersion(created);
 			return created;
+		}
+
+		/// <summary>
+		/// Gives a new collection its first version, "Created", in which its sections were created, as its section history records.
+		/// </summary>
+		private void NewFirstVersion(XmlElement collection)
+		{
+			XmlElement created = NewTransition(collection, null, false);
+			created.SetAttribute("name", "Created");
+			foreach (XmlElement section in collection.SelectNodes("sectionSetView/section"))
+			{
+				foreach (XmlNode old in section.SelectNodes("versionCreated"))
+					section.RemoveChild(old);
+				((XmlElement)section.AppendChild(mStore.CreateElement("versionCreated"))).SetAttribute("key", created.GetAttribute("key"));
+				RecordSection(section, "created");
+			}
 		}
 
 		private XmlElement NewReference(XmlElement container, XmlElement target, string name, int position)

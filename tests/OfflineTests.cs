@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml;
 using LanveTec.ENFramework;
 using LanveTec.ENFramework.Client;
 using Xunit;
@@ -38,6 +39,9 @@ namespace LanveTec.ENFramework.Client.Tests
 				ICollection experiment = connection.Collections[new Key(104)];
 				FirstSection(experiment).Name = "Aim (written offline)";
 				connection.SaveCollection(experiment);
+				// a collection made offline, in the Offline collection
+				ENCCollection offlineCollection = (ENCCollection)connection.LoggedInUserHomeCollection.Children.Select(r => r.Target).Single(c => c.CollectionType.Name == "Offline");
+				offlineCollection.AddCollection(experiment.CollectionType, false, true, connection.LoggedInUserKey, "Made Offline", null);
 				Assert.DoesNotContain("Aim (written offline)", File.ReadAllText(config));
 
 				// Connect shows the changes to synchronize; its Synchronize button sends them
@@ -62,13 +66,16 @@ namespace LanveTec.ENFramework.Client.Tests
 					synchronize.Stop();
 				}
 				Assert.True(connection.IsConnected);
-				Assert.Equal(new[] { "Experiment 1: Content Changed" }, listed);
+				Assert.Equal(new[] { "Experiment 1: Content Changed", "Made Offline: New Experiment" }, listed);
 				Assert.Contains("Aim (written offline)", File.ReadAllText(config));
+				XmlDocument store = new XmlDocument();
+				store.Load(config);
+				Assert.Single(store.SelectNodes("/notebook/collection[@name='Made Offline']/collectionType"));
 
 				// the offline store keeps the Offline collection's contents for the next time
 				connection.WorkOffline();
 				ICollection offline = connection.LoggedInUserHomeCollection.Children.Select(r => r.Target).Single(c => c.CollectionType.Name == "Offline");
-				Assert.Equal("Experiment 1", offline.Children.Single().Target.Name);
+				Assert.Equal(new[] { "Experiment 1", "Made Offline" }, offline.Children.Select(r => r.Target.Name));
 			}
 		}
 

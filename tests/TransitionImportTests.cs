@@ -199,6 +199,8 @@ namespace LanveTec.ENFramework.Client.Tests
 				ISectionSet sections = ((IENSectionSetHost)copy).SectionSet;
 				Assert.Equal(2, sections.Count);
 				Assert.Contains("121.5", TextOf(sections[1]));
+				// its sections are new in its first version, so they may be changed in its state
+				Assert.True(((ENCCollection)copy).IsSectionEditable(sections[1]));
 			}
 		}
 

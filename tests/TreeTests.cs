@@ -194,7 +194,9 @@ namespace LanveTec.ENFramework.Client.Tests
 				Click(view, "Melting Point Experiment");
 				ICollection fromTemplate = view.SelectedCollection;
 				Assert.False(fromTemplate.IsTemplate);
-				Assert.Equal("Aim", ((IOrderedObjectCollection<ISection>)((IENSectionSetHost)fromTemplate).SectionSet)[0].Name);
+				ISection aim = ((IOrderedObjectCollection<ISection>)((IENSectionSetHost)fromTemplate).SectionSet)[0];
+				Assert.Equal("Aim", aim.Name);
+				Assert.True(((ENCCollection)fromTemplate).IsSectionEditable(aim));
 
 				view.ShowPath("<collection key=\"101\"><reference key=\"117\"><reference key=\"118\"/></reference></collection>");
 				Click(view, "Experiment Template");
@@ -344,6 +346,11 @@ namespace LanveTec.ENFramework.Client.Tests
 				view.ShowPath(ProjectsPath);
 				view.ShowPath(Experiment1Path);
 				Assert.Equal("Clearer name", History(view).Items.Cast<ListViewItem>().Last().SubItems[2].Text);
+				// the annotated action's properties show the annotation with its date
+				History(view).Items.Cast<ListViewItem>().Last().Selected = true;
+				Answer("frmActionProperties", dialog => { shown = dialog.Controls.Find("mAnnotationTextBox", true)[0].Text + "/" + dialog.Controls.Find("mAnnotationDate", true)[0].Text; ((Button)dialog.Controls.Find("mOKButton", true)[0]).PerformClick(); });
+				view.ShowActionProperties();
+				Assert.Matches("^Clearer name/.*" + DateTime.Now.Year, shown);
 
 				// a second annotation of the same action: the action's own message
 				Answer("frmAnnotateChanges", dialog => Annotate(dialog, "Again"));
