@@ -19,6 +19,7 @@ namespace LanveTec.ENFramework.Client.Tests
 	{
 		const string ProjectsPath = "<collection key=\"100\"><reference key=\"112\"/></collection>";
 		const string Experiment1Path = "<collection key=\"100\"><reference key=\"112\"><reference key=\"113\"/></reference></collection>";
+		const string Experiment2Path = "<collection key=\"100\"><reference key=\"112\"><reference key=\"114\"/></reference></collection>";
 
 		static string NewConfig()
 		{
@@ -113,8 +114,11 @@ namespace LanveTec.ENFramework.Client.Tests
 				TreeView tree = Tree(view);
 				Assert.Equal("Administrator", view.RootCollection.Name);
 
+				// with the In Box selected
+				tree.SelectedNode = tree.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Tag is IInbox);
 				Click(view, "mBrowseAllMenu");
 				Assert.Equal("Notebook", view.RootCollection.Name);
+				Assert.Equal(new[] { "Administrator", "Ordinary User", "Projects", "Configuration" }, Children(tree.Nodes[0]));
 				view.ShowPath(ProjectsPath);
 				Assert.Equal("Projects", view.SelectedCollection.Name);
 				Assert.Equal(ProjectsPath.Replace("\"/>", "\" />"), view.SelectedPath);
@@ -149,6 +153,18 @@ namespace LanveTec.ENFramework.Client.Tests
 				Assert.Equal("Projects", view.SelectedCollection.Name);
 				view.GoForward();
 				Assert.Equal("Administrator", view.SelectedCollection.Name);
+
+				// a place two levels deep: Notebook/Projects/Experiment 2
+				Click(view, "mBrowseAllMenu");
+				view.ShowPath(Experiment2Path);
+				Click(view, "mHomeButton");
+				Assert.Equal("Go Back To experiment \"Experiment 2\"", Item(view, "mBackButton").ToolTipText);
+				view.GoBack();
+				Assert.Equal("Experiment 2", view.SelectedCollection.Name);
+				view.GoBack();
+				Assert.Equal("Go Forward To experiment \"Experiment 2\"", Item(view, "mForwardButton").ToolTipText);
+				view.GoForward();
+				Assert.Equal("Experiment 2", view.SelectedCollection.Name);
 			}
 		}
 

@@ -361,7 +361,7 @@ namespace LanveTec.ENFramework.Client
 		#region IENContainer Members
 
 		/// <summary>
-		/// Resolves the target collection of the reference (&lt;targetCollection&gt;)
+		/// Resolves the target collection of the reference (&lt;targetCollection&gt;), and the steps within it through the target
 		/// </summary>
 		public IENObject Resolve(string toType, XmlNode whoseNode)
 		{
@@ -373,7 +373,7 @@ namespace LanveTec.ENFramework.Client
 						return new NonexistentObject(this, toType);
 					return this.Target;
 				default:
-					throw new ResolveException(toType, this);
+					return ((IENContainer)this.Target).Resolve(toType, whoseNode);
 			}
 		}
 

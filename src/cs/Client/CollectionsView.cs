@@ -883,7 +883,7 @@ namespace LanveTec.ENFramework.Client
 		public void Refresh()
 		{
 			String nodePath;
-			if(SelectedNode == null)
+			if(SelectedNode == null || Inbox(SelectedNode) != null)
 				nodePath = "";
 			else
 				nodePath = GetSelectedNodePath(SelectedNode);
