@@ -1,6 +1,6 @@
 // Stand-in for a command add-in of the maker, whose assemblies are not part of this project: the
 // smallest command add-in that the sample database names (implementation "Show Command", the command
-// of the collection type "Experiment"). Run from the command menu, it tells the user which command
+// of the collection type "Experiment"). Run from the command menu or as a form tool, it tells the user which command
 // ran on which collection.
 using System;
 using System.Windows.Forms;
