@@ -856,17 +856,16 @@ namespace LanveTec.ENFramework.Server
 		}
 
 		/// <summary>
-		/// Gives a new collection its first version, "Created", in which its sections were created, as its section history records.
+		/// Gives a new collection its first version, "Created", in which its section history records its sections
+		/// created (an answer names that version as each section's versionCreated).
 		/// </summary>
 		private void NewFirstVersion(XmlElement collection)
 		{
-			XmlElement created = NewTransition(collection, null, false);
-			created.SetAttribute("name", "Created");
+			NewTransition(collection, null, false).SetAttribute("name", "Created");
 			foreach (XmlElement section in collection.SelectNodes("sectionSetView/section"))
 			{
 				foreach (XmlNode old in section.SelectNodes("versionCreated"))
 					section.RemoveChild(old);
-				((XmlElement)section.AppendChild(mStore.CreateElement("versionCreated"))).SetAttribute("key", created.GetAttribute("key"));
 				RecordSection(section, "created");
 			}
 		}
