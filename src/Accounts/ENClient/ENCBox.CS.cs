@@ -215,7 +215,7 @@ namespace LanveTec.ENFramework.Client
 
     internal IBox GetBox(IField field)
     {
-      if (mField == field)
+      if (Field == field)
         return this;
       IBox found;
       foreach (ENCBox childBox in Children)
