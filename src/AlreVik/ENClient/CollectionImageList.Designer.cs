@@ -220,13 +220,16 @@ namespace LanveTec.ENFramework.Client
                     if (ctIcon.Name.EndsWith(" Expanded Template"))
                     {
                         string name = ctIcon.Name.Substring(0, ctIcon.Name.Length - 18).Trim();
-                        this.mTemplateImageIndexes.Add(name, new Dictionary<string, int>());
-                        this.mTemplateImageIndexes[name].Add("base", this.mCollectionIcons.Images.Count - 1);
+                        if (!this.mTemplateImageIndexes.ContainsKey(name))
+                        {
+                            this.mTemplateImageIndexes.Add(name, new Dictionary<string, int>());
+                            this.mTemplateImageIndexes[name].Add("base", this.mCollectionIcons.Images.Count - 1);
+                        }
                     }
                     else if (ctIcon.Name.EndsWith(" Template"))
                     {
                         string name = ctIcon.Name.Substring(0, ctIcon.Name.Length - 9).Trim();
-                        this.mTemplateImageIndexes.Add(name, new Dictionary<string, int>());
+                        this.mTemplateImageIndexes[name] = new Dictionary<string, int>();
                         this.mTemplateImageIndexes[name].Add("base", this.mCollectionIcons.Images.Count - 1);
                     }
                     else if (ctIcon.Name.EndsWith(" Expanded"))
