@@ -79,7 +79,8 @@ namespace LanveTec.ENFramework.Client
 
 		private static void ParameterizeArguments( XmlElement rootNode ) 
 		{
-			XmlNodeList nl = rootNode.SelectNodes( "//input" );
+			var nl = new List<XmlElement>();
+			foreach ( XmlElement x in rootNode.SelectNodes( ".//input" ) ) nl.Add( x );
   
 			foreach ( XmlElement n in nl ) 
 			{
