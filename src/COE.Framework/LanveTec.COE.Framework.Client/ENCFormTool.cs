@@ -103,6 +103,7 @@ namespace LanveTec.ENFramework.Client
 		{
 			XmlElement fi = base.AppendData(rootNode, depth);
 			fi.SetAttribute("enabledIcon", this.EnabledIcon);
+			fi.SetAttribute("disabledIcon", this.mDisabledIcon);
 			return fi;
 		}
 
