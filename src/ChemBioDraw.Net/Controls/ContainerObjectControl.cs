@@ -744,7 +744,7 @@ namespace LanveTec.Controls
 				{
 					if (e.KeyCode == Keys.Delete)
 					{
-						if (((IManagedObject)mCurNode.Tag).IsDeleteVisible)
+						if (mCurNode.Parent != null && ((IManagedObject)mCurNode.Tag).IsDeleteVisible)
 						{
 							this.mDeleteMenu_Click(sender, e);
 							return;
