@@ -3475,8 +3475,9 @@ namespace LanveTec.ENFramework.Client
 					foreach (XmlElement changeDescription in changeDescriptions)
 					{
 						f.AddChangeItem(changeDescription.InnerText);
-						doc.FirstChild.RemoveChild(changeDescription);
 					}
+					for (int i = changeDescriptions.Count - 1; i >= 0; i--)
+						doc.FirstChild.RemoveChild(changeDescriptions[i]);
 					if (f.ShowDialog() != DialogResult.OK)
 						throw new OperationCanceledException();
 					XmlElement creationDataElement = (XmlElement)annotationRequiredAttribute.SelectSingleNode("..");
