@@ -166,11 +166,11 @@ namespace LanveTec.ENFramework.Client
 
         internal void MarkIrreconcilableChanges(Reconciliation rec, IDictionary<Key, Reconciliation> reconciliations)
         {
-            mConnection.OfflineConnection.MarkIrreconcilableChanges((Reconciliation)mList.SelectedItems[0].Tag, mReconciliations);
+            mConnection.OfflineConnection.MarkIrreconcilableChanges(rec, reconciliations);
             foreach (ListViewItem li in mList.Items)
             {
-                if (li.SubItems[0].Text != ((Reconciliation)li.Tag).Description)
-                    li.SubItems[0].Text = ((Reconciliation)li.Tag).Description;
+                if (li.SubItems[1].Text != ((Reconciliation)li.Tag).Description)
+                    li.SubItems[1].Text = ((Reconciliation)li.Tag).Description;
             }
         }
 
