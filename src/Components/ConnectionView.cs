@@ -338,6 +338,10 @@ namespace LanveTec.ENFramework.Client {
 						index++;
 						tbPos++;
 					} else {
+						if (mTaskGUIs[index] == mCurrentTaskGUI) {
+							CurrentTaskReference = null;
+							continue;
+						}
 						mTaskGUIs[index].SectionSetView.Dispose();
 						mTaskGUIs[index].ToolStripButton.Dispose();
 						mTaskGUIs.RemoveAt(index);
