@@ -218,7 +218,7 @@ namespace LanveTec.ENFramework.Client
 
         public virtual string Name
         {
-            get { return "version " + this.mActionDate.ToString() + " of " + this.mCollection.Name; }
+            get { return "version " + this.mActionDate + " of " + this.mCollection.Name; }
         }
 
         #endregion IENNamedKeyedObject Members
@@ -227,13 +227,13 @@ namespace LanveTec.ENFramework.Client
 
         public virtual string Description()
         {
-            return "version \"" + this.ActionDate.ToString() + "\" of " + Collection.Description();
+            return "version \"" + this.ActionDate + "\" of " + Collection.Description();
         }
 
         public virtual string Description(DescriptionUsages flags)
         {
             if ((flags & DescriptionUsages.TerminateWithPeriod) != 0)
-                return "Version \"" + this.ActionDate.ToString() + "\" of " + Collection.Description(flags);
+                return "Version \"" + this.ActionDate + "\" of " + Collection.Description(flags);
 
             return this.Description();
         }
