@@ -168,7 +168,9 @@ namespace LanveTec.ENFramework.Client
 			catch (Exception ex)
 			{
 				ErrorReport.Show(ex, "Error Saving", mConnection);
+				mListBox.SelectedIndexChanged -= new System.EventHandler(this.mAddinListBox_SelectedIndexChanged);
 				mListBox.SelectedItem = mCurrentObject;
+				mListBox.SelectedIndexChanged += new System.EventHandler(this.mAddinListBox_SelectedIndexChanged);
 				return;
 			}
 			mCurrentObject = (IENRootObject)mListBox.SelectedItem;
@@ -418,7 +420,16 @@ namespace LanveTec.ENFramework.Client
 		private void RootObjectCtl_VisibleChanged(object sender, EventArgs e)
 		{
 			if (!this.Visible)
-				CheckSaveChanges();
+			{
+				try
+				{
+					CheckSaveChanges();
+				}
+				catch (Exception ex)
+				{
+					ErrorReport.Show(ex, "Error Saving Changes", mConnection);
+				}
+			}
 		}
 
 		/// <summary>
