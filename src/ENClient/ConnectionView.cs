@@ -1080,7 +1080,7 @@ namespace LanveTec.ENFramework.Client
                 {
                     return true;
                 }
-                var e = new ReferenceMoveEnabledEventArgs(selRef, -1);
+                var e = new ReferenceMoveEnabledEventArgs(selRef, 1);
                 ((ENCCollectionType)selRef.Target.CollectionType).OnMoveReferenceEnabled(e);
                 ((ENCCollectionType)selRef.Container.CollectionType).OnMoveChildReferenceEnabled(e);
                 return e.Response;
