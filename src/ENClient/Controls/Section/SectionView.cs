@@ -61,6 +61,7 @@ namespace LanveTec.ENFramework.Client
 				connection.NoteRemoved += noteRemovedEventHandler;
 				connection.NoteChanged += noteChangedEventHandler;
 				connection.NotesCleared += notesClearedEventHandler;
+				notesConnection = connection;
 			}
 		}
 
@@ -1288,6 +1289,17 @@ namespace LanveTec.ENFramework.Client
 			}
 			if( disposing )
 			{
+				if(noteAddedEventHandler != null)
+				{
+					notesConnection.NoteAdded -= noteAddedEventHandler;
+					notesConnection.NoteRemoved -= noteRemovedEventHandler;
+					notesConnection.NoteChanged -= noteChangedEventHandler;
+					notesConnection.NotesCleared -= notesClearedEventHandler;
+					noteAddedEventHandler = null;
+					noteRemovedEventHandler = null;
+					noteChangedEventHandler = null;
+					notesClearedEventHandler = null;
+				}
 				if(components != null)
 				{
 					components.Dispose();
@@ -1566,6 +1578,7 @@ namespace LanveTec.ENFramework.Client
 		private EventHandler<SectionNoteEventArgs> noteRemovedEventHandler = null;
 		private EventHandler<SectionNoteEventArgs> noteChangedEventHandler = null;
 		private EventHandler<SectionEventArgs> notesClearedEventHandler = null;
+		private ENCConnection notesConnection = null;
 
 		private bool suspendBoxPropertiesActivation = false;
 	}
