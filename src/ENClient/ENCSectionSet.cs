@@ -227,7 +227,6 @@ namespace LanveTec.ENFramework.Client
 
         public void CheckSections(ICollection<ISection> sections, string depth)
         {
-            if (mAreSectionsPreloaded) { return; }
             if (!((ENCConnection)Connection).IsConnected) { return; }
 
             List<ENCSection> requestedSections = new List<ENCSection>();
