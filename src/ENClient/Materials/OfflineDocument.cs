@@ -71,7 +71,7 @@ namespace LanveTec.ENFramework.Client
 			XmlElement elementNode = (XmlElement)rootNode.AppendChild(rootNode.OwnerDocument.CreateElement("collection"));
 			XmlElement collTypeNameElem = (XmlElement)elementNode.AppendChild(rootNode.OwnerDocument.CreateElement("collectionType"));
 			collTypeNameElem.SetAttribute("name", mCollectionTypeName);
-			((IENObject)mSectionSet).AppendData(rootNode, depth);
+			((IENObject)mSectionSet).AppendData(elementNode, depth);
 			return elementNode;
 		}
 
