@@ -110,6 +110,8 @@ namespace LanveTec.ENFramework.Client
 							try
 							{
 								Type exceptionType = Type.GetType(((XmlElement)sex.Detail).GetAttribute("type"));
+								if (exceptionType == null || !typeof(Exception).IsAssignableFrom(exceptionType) || exceptionType.IsAbstract)
+									throw new InvalidOperationException();
 								object[] exceptionArgs = new object[1];
 								exceptionArgs[0] = message;
 								exception = (Exception)Activator.CreateInstance(exceptionType, exceptionArgs);
