@@ -540,6 +540,7 @@ namespace LanveTec.ENFramework.Client
 					this.mWorkOfflineButton.Text = "Work Offline";
 					this.ValidateControls();
 				}
+				throw;
 			}
 
 		}
