@@ -156,7 +156,7 @@ namespace LanveTec.ENFramework.Client
 			try
 			{
 				Application.UseWaitCursor = true;
-				if (pickedStatesRadioButton.Checked)
+				if (pickedStatesRadioButton.Checked && collectionTypeListBox.SelectedItems.Count == 1)
 				{
 					foreach (IState ist in stateListBox.SelectedItems)
 					{
