@@ -184,9 +184,11 @@ namespace LanveTec.ENFramework.Client
                         }
                         if ((logMode & LogModes.NonInteractive) == 0 && MessageBox.Show("Sorry, an error occurred while connecting to the central database (" + exc.Message + ").\n\nDo you want to work offline?", "Connecting", MessageBoxButtons.YesNo) == DialogResult.Yes)
                         {
+                            RemoveDelegates(conn);
                             conn = null;
                             conn = new ENCConnection();
                             mConnection = conn;
+                            AddDelegates(conn);
                             conn.OpenOfflineConnection(dbGuid, url, configPath, userName, password, logMode);
                         }
                         else
@@ -209,16 +211,22 @@ namespace LanveTec.ENFramework.Client
             }
             catch (ConnectionException)
             {
+                if (mConnection != null)
+                    RemoveDelegates((ENCConnection)mConnection);
                 mConnection = null;
                 throw;
             }
             catch (OperationCanceledException)
             {
+                if (mConnection != null)
+                    RemoveDelegates((ENCConnection)mConnection);
                 mConnection = null;
                 throw;
             }
             catch (Exception exc)
             {
+                if (mConnection != null)
+                    RemoveDelegates((ENCConnection)mConnection);
                 mConnection = null;
                 throw FrameworkException.Propagate("an error occurred while " + action + ": " + exc.Message, exc);
             }
