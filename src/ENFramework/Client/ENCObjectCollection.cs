@@ -179,8 +179,10 @@ namespace LanveTec.ENFramework.Client
 		{
 			if (newObject is IENOrderedObject && newPosition >= 0)
 			{
-				for (int i = this.mCount - 1; i >= newPosition; i--)
+				List<int> cachedIndices = new List<int>(this.mItemsByIndex.Keys);
+				for (int j = cachedIndices.Count - 1; j >= 0 && cachedIndices[j] >= newPosition; j--)
 				{
+					int i = cachedIndices[j];
 					if (this.mItemsByIndex.ContainsKey(i))
 					{
 						IENOrderedObject entry = (IENOrderedObject)this.mItemsByIndex[i];
