@@ -120,8 +120,9 @@ namespace LanveTec.ENFramework.Client
 					try {
 						System.Windows.Forms.Application.UseWaitCursor = true;
 						annotation = fac.Annotation;
-						((ENCAction)mAction).Annotate(annotation, false);
-						ShowAnnotation(mAction);
+						IAction curAction = mAction.Collection.Actions[mCurActionIndex];
+						((ENCAction)curAction).Annotate(annotation, false);
+						ShowAnnotation(curAction);
 					}
 					catch (System.Exception ex) {
 						ErrorReport.Show(ex, "Error Annotating Action", mAction.Connection);
