@@ -772,6 +772,9 @@ namespace LanveTec.ENFramework.Client
 		}
 		public void Dispose()
         {
+			foreach (Timer timer in autosaveTimers.Values)
+				timer.Dispose();
+			autosaveTimers.Clear();
             if (mGlobals != null)
 			{
                 mGlobals.Dispose();
