@@ -178,8 +178,7 @@ namespace LanveTec.ENFramework.Client
 				if (subBox == null)
 				{
 					subBox = new BoxArea(mSectionView, mSectionSetView, mConnectionView, this, child);
-					subBox.mSection = mSection;
-					subBox.SetSectionCell();
+					subBox.Section = mSection;
 					changed = true;
 				}
 				else if (subBox.ValidateControls())
@@ -192,6 +191,10 @@ namespace LanveTec.ENFramework.Client
 			{
 				if (!newSubBoxes.Contains(oldSubBox))
 				{
+					if (oldSubBox.mSelected)
+					{
+						oldSubBox.Selected = false;
+					}
 					oldSubBox.ClearControls();
 					if (mZoomedSubBox == oldSubBox)
 					{
