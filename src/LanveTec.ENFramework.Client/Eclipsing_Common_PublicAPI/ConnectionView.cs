@@ -462,16 +462,22 @@ namespace LanveTec.ENFramework.Client
             }
             catch (LanveTec.ENFramework.ConnectionException)
             {
+                if (mConnection != null)
+                    RemoveDelegates((ENCConnection)mConnection);
                 mConnection = null;
                 throw;
             }
             catch (OperationCanceledException)
             {
+                if (mConnection != null)
+                    RemoveDelegates((ENCConnection)mConnection);
                 mConnection = null;
                 throw;
             }
             catch (Exception ex)
             {
+                if (mConnection != null)
+                    RemoveDelegates((ENCConnection)mConnection);
                 mConnection = null;
                 throw FrameworkException.Propagate("an error occurred while " + actionDescription + ": " + ex.Message, ex);
             }
