@@ -71,7 +71,9 @@ namespace LanveTec.ENFramework.Client
 		{
 			get
 			{
-				return (ICollectionContentType)this.mHashtable[key];
+				ICollectionContentType value;
+				this.mHashtable.TryGetValue(key, out value);
+				return value;
 			}
 		}
 		/// <summary>
@@ -174,7 +176,7 @@ namespace LanveTec.ENFramework.Client
 				{
 					foreach (ICollectionContentType ent2 in this.mHashtable.Values)
 					{
-						if (ent2.Key == ct.Key)
+						if (ent2.TargetType == ct)
 						{
 							result = ent2 as IENObject;
 							break;
