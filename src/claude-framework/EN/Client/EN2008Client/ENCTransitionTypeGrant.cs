@@ -122,7 +122,9 @@ namespace LanveTec.ENFramework.Client
 		public override string Description(DescriptionUsages flags)
 		{
 			string path;
-			if (this.TransitionType.Name.StartsWith("to "))
+			if (this.TransitionType == null)
+				path = string.Empty;
+			else if (this.TransitionType.Name.StartsWith("to "))
 				path = this.TransitionType.SourceState.Name + " " + this.TransitionType.SourceState.CollectionType.Name + " " + this.TransitionType.Name;
 			else
 				path = this.TransitionType.Name + " " + this.TransitionType.SourceState.Name + " " + this.TransitionType.SourceState.CollectionType.Name;
