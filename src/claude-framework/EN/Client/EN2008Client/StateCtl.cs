@@ -11,7 +11,7 @@ namespace LanveTec.ENFramework.Client
 		{
 			this.mState.ExistingAnnotationLevel = (AnnotationLevel)this.mExistingLevelBox.SelectedIndex;
 			this.mState.NewAnnotationLevel = (AnnotationLevel)this.mNewLevelBox.SelectedIndex;
-			if (this.mIconNameListBox.SelectedIndices[0] == 0)
+			if (this.mIconNameListBox.SelectedIndices.Count == 0 || this.mIconNameListBox.SelectedIndices[0] == 0)
 			{
 				this.mState.IconName = "";
 			}
