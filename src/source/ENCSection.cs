@@ -536,7 +536,7 @@ namespace LanveTec.ENFramework.Client
 				else if (mVersionCreatedKey != null)
 					return mVersionCreatedKey;
 				else
-					return VersionCreated.Key;
+					return null;
 			}
 		}
 
