@@ -189,13 +189,17 @@ namespace LanveTec.ENFramework.Client.Tests
 				Call(admin, "Initialize", form.ConnectionView.Connection);
 				UserControl icons = Field<UserControl>(admin, "mCollectionTypeIconsCtl");
 				UserControl list = Field<UserControl>(icons, "mRootObjectCtl");
-				Call(list, "mNewButton_Click", null, EventArgs.Empty);
-				Field<TextBox>(list, "mNameTextBox").Text = "Batch";
-				// what Import... leads to once an icon file is chosen
-				UserControl picker = Field<UserControl>(icons, "mIconPickerCtl");
-				Call(picker, "ShowIcon", SystemIcons.Information);
-				Call(picker, "OnIconChanged");
-				Call(list, "Save");
+				// a type's template icon and its expanded template icon too
+				foreach (string name in new[] { "Batch", "Batch Template", "Batch Expanded Template" })
+				{
+					Call(list, "mNewButton_Click", null, EventArgs.Empty);
+					Field<TextBox>(list, "mNameTextBox").Text = name;
+					// what Import... leads to once an icon file is chosen
+					UserControl picker = Field<UserControl>(icons, "mIconPickerCtl");
+					Call(picker, "ShowIcon", SystemIcons.Information);
+					Call(picker, "OnIconChanged");
+					Call(list, "Save");
+				}
 			}
 			using (ClientContainerForm form = Open(config, "admin"))
 			{
