@@ -41,7 +41,7 @@ namespace LanveTec.ENFramework.Client
             else
                 mContentsTextBox.Text = mCollection.Children.Count.ToString() + " items";
 
-            //This added condition is necessary to circumvent 17384 and will probably never be necessary to make E/N2 smarter
+            //This added condition is necessary to circumvent a reported fault and will probably never be necessary to make E/N2 smarter
             //than this - it will never be what we want it to be.
             if (((ENCCollection)mCollection).IsNewOfflineCollection)
             {

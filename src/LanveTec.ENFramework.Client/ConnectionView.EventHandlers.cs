@@ -445,7 +445,7 @@ namespace LanveTec.ENFramework.Client
 		public void SaveSelection()
 		{
 			SaveSelection(false, false, true);
-			// bug 105439 Hitting save while in the middle of editing rename node throws
+			// Hitting save while in the middle of editing rename node throws
 			if ((mCollectionsView.SelectedNode != null) && (mCollectionsView.SelectedNode.IsEditing))
 				mCollectionsView.EndEdit();
 		}
@@ -490,7 +490,7 @@ namespace LanveTec.ENFramework.Client
 
 						if (mShowSections || CurrentTaskReference != null)
 						{
-							// check for read-only accounts... CSBR-33094
+							// check for read-only accounts...
 							if (CurrentSectionSetView.CanUpdateSections)
 							{
 								// otherwise, this collection should be saved.  For a connected collection, this means all the changes made by the user thus far
@@ -587,7 +587,7 @@ namespace LanveTec.ENFramework.Client
 					this.mWorkOfflineButton.Text = "Work Offline";
 					this.ValidateControls();
 				}
-				// For CSBR-26333 rethrow the exception
+				// rethrow the exception
 				throw;
 			}
 			this.mWorkOfflineButton.Text = "Connect";
@@ -909,12 +909,12 @@ namespace LanveTec.ENFramework.Client
 			static class SafeNativeMethods
 		{
 
-			// CSBR-99160.  Moved here for security fixes
+			// Moved here for security fixes
 			[DllImport("shell32.dll", EntryPoint = "FindExecutableW", CharSet = CharSet.Unicode)]
 
 			internal static extern IntPtr FindExecutable([In, MarshalAs(UnmanagedType.LPTStr)] string lpFile, [In, MarshalAs(UnmanagedType.LPTStr)] string lpDirectory, [MarshalAs(UnmanagedType.LPTStr)] StringBuilder lpResult);
 
-			// CSBR-99160.  Moved here for security fixes
+			// Moved here for security fixes
 			[DllImport("shell32.dll", EntryPoint = "ShellExecuteW", CharSet = CharSet.Unicode)]
 
 			internal static extern IntPtr ShellExecute(IntPtr hwnd, [In, MarshalAs(UnmanagedType.LPTStr)] string lpOperation, [In, MarshalAs(UnmanagedType.LPTStr)] string lpFile, [In, MarshalAs(UnmanagedType.LPTStr)] string lpParameters, [In, MarshalAs(UnmanagedType.LPTStr)] string lpDirectory, int nShowCmd);
