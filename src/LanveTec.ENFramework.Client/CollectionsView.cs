@@ -40,7 +40,7 @@ namespace LanveTec.ENFramework.Client
 		
 		private bool mDidDrop = false;
 		
-		private Point mLastMouseUpLocation = Point.Empty;
+		private Point mLastMouseDownLocation = Point.Empty;
 		private int mSuppressNodeClick = 0;
 		
 		private TreeNode mOldSelectedNode = null;
@@ -1082,7 +1082,7 @@ namespace LanveTec.ENFramework.Client
 				if(e.Button == MouseButtons.Right && mClickedNode != null)
 					SelectedNode = mClickedNode;
 				mLastButton = e.Button;
-				mLastMouseUpLocation = e.Location;
+				mLastMouseDownLocation = e.Location;
 				mInMouseDown = true;
 				mDidDrag = false;
 			}

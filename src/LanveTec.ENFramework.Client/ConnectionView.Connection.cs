@@ -299,9 +299,9 @@ namespace LanveTec.ENFramework.Client
             mModeFrame.Visible = true;
             mSplitContainer.Visible = true;
 
-            ENCConnection kkk = (ENCConnection)connection;
-            if (kkk.UnannotatedCollectionKeys.Length > 0)
-                AnnotateCollections(kkk.UnannotatedCollectionKeys);
+            ENCConnection clientConnection = (ENCConnection)connection;
+            if (clientConnection.UnannotatedCollectionKeys.Length > 0)
+                AnnotateCollections(clientConnection.UnannotatedCollectionKeys);
 
             if (!mShowSections)
                 CollectionsVisible = true;

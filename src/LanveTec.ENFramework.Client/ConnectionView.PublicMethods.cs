@@ -725,11 +725,11 @@ namespace LanveTec.ENFramework.Client
             try
             {
                 XmlDocument doc = new XmlDocument();
-                XmlElement fp = (XmlElement)doc.CreateElement("object");
-                this.AppendSelectedPath(fp, false);
+                XmlElement currentPath = (XmlElement)doc.CreateElement("object");
+                this.AppendSelectedPath(currentPath, false);
                 XmlElement path = mBackHistory.Peek();
                 ShowPath(path, false);
-                mForwardHistory.Push((XmlElement)fp.FirstChild);
+                mForwardHistory.Push((XmlElement)currentPath.FirstChild);
                 mBackHistory.Pop();
                 ValidateControls();
                 if (PathChanged != null)
@@ -782,12 +782,12 @@ namespace LanveTec.ENFramework.Client
             try
             {
                 XmlDocument doc = new XmlDocument();
-                XmlElement fp = (XmlElement)doc.CreateElement("object");
-                this.AppendSelectedPath(fp, false);
+                XmlElement currentPath = (XmlElement)doc.CreateElement("object");
+                this.AppendSelectedPath(currentPath, false);
                 XmlElement path = mForwardHistory.Peek();               
 
                 ShowPath(path, false);
-                mBackHistory.Push((XmlElement)fp.FirstChild);
+                mBackHistory.Push((XmlElement)currentPath.FirstChild);
 
                 mForwardHistory.Pop();
                 ValidateControls();

@@ -190,14 +190,14 @@ namespace LanveTec.ENFramework.Client {
 						mNewCollectionButton.DropDownItems.Add(new ToolStripSeparator());
 					}
 					foreach (ToolStripItem menuItem in mNewTemplateMenuItems) {
-						ToolStripItem newItem0;
+						ToolStripItem templateItem;
 						if (menuItem.Tag is ENCCollectionType) {
-							newItem0 = mNewCollectionButton.DropDownItems.Add(menuItem.Text, null, new System.EventHandler(this.newTemplateMenu_Click));
+							templateItem = mNewCollectionButton.DropDownItems.Add(menuItem.Text, null, new System.EventHandler(this.newTemplateMenu_Click));
 						} else {
-							newItem0 = mNewCollectionButton.DropDownItems.Add(menuItem.Text, null, new System.EventHandler(this.newCustomTemplateMenu_Click));
+							templateItem = mNewCollectionButton.DropDownItems.Add(menuItem.Text, null, new System.EventHandler(this.newCustomTemplateMenu_Click));
 						}
-						newItem0.Tag = menuItem.Tag;
-						newItem0.Enabled = menuItem.Enabled;
+						templateItem.Tag = menuItem.Tag;
+						templateItem.Enabled = menuItem.Enabled;
 					}
 					if (mNewCollectionMenuItems.Count + mNewTemplateMenuItems.Count > 0) {
 						if (mNewCollectionTypeMenu.Available || mNewSectionTypeMenu.Available) {
@@ -205,14 +205,14 @@ namespace LanveTec.ENFramework.Client {
 						}
 					}
 					if (mNewCollectionTypeMenu.Available) {
-						ToolStripItem newItem0 = mNewCollectionButton.DropDownItems.Add(mNewCollectionTypeMenu.Text, null, new System.EventHandler(this.mNewCollectionTypeMenu_Click));
-						newItem0.Tag = null;
-						newItem0.Enabled = mNewCollectionTypeMenu.Enabled;
+						ToolStripItem collectionTypeItem = mNewCollectionButton.DropDownItems.Add(mNewCollectionTypeMenu.Text, null, new System.EventHandler(this.mNewCollectionTypeMenu_Click));
+						collectionTypeItem.Tag = null;
+						collectionTypeItem.Enabled = mNewCollectionTypeMenu.Enabled;
 					}
 					if (mNewSectionTypeMenu.Available) {
-						ToolStripItem newItem0 = mNewCollectionButton.DropDownItems.Add(mNewSectionTypeMenu.Text, null, new System.EventHandler(this.mNewSectionTypeMenu_Click));
-						newItem0.Tag = null;
-						newItem0.Enabled = mNewSectionTypeMenu.Enabled;
+						ToolStripItem sectionTypeItem = mNewCollectionButton.DropDownItems.Add(mNewSectionTypeMenu.Text, null, new System.EventHandler(this.mNewSectionTypeMenu_Click));
+						sectionTypeItem.Tag = null;
+						sectionTypeItem.Enabled = mNewSectionTypeMenu.Enabled;
 					}
 				}
 
@@ -220,9 +220,9 @@ namespace LanveTec.ENFramework.Client {
 				mTransitionButton.Enabled = mTransitionMenuItems.Count > 0;
 				mTransitionButton.DropDownItems.Clear();
 				foreach (ToolStripItem menuItem in mTransitionMenuItems) {
-					ToolStripItem newItem0 = mTransitionButton.DropDownItems.Add(menuItem.Text, null, new System.EventHandler(this.transitionDropDownMenu_Click));
-					newItem0.Tag = menuItem.Tag;
-					newItem0.Enabled = menuItem.Enabled;
+					ToolStripItem transitionItem = mTransitionButton.DropDownItems.Add(menuItem.Text, null, new System.EventHandler(this.transitionDropDownMenu_Click));
+					transitionItem.Tag = menuItem.Tag;
+					transitionItem.Enabled = menuItem.Enabled;
 				}
 			}
 			ValidateSaveButton();
@@ -443,10 +443,10 @@ namespace LanveTec.ENFramework.Client {
 					mForwardButton.ToolTipText = "Go Forward";
 				}
 
-				bool mShowWorkOfflineButton = (mConnection != null && mConnection.LoggedInUserHomeCollection != null && ((ENCConnection)mConnection).OfflineConnection != null && (this.HasOfflineCollection || IsConnected == false));
-				if (mWorkOfflineButton.Visible != mShowWorkOfflineButton) {
-					mWorkOfflineButton.Visible = mShowWorkOfflineButton;
-					toolStripSeparator2.Visible = mShowWorkOfflineButton;
+				bool showWorkOfflineButton = (mConnection != null && mConnection.LoggedInUserHomeCollection != null && ((ENCConnection)mConnection).OfflineConnection != null && (this.HasOfflineCollection || IsConnected == false));
+				if (mWorkOfflineButton.Visible != showWorkOfflineButton) {
+					mWorkOfflineButton.Visible = showWorkOfflineButton;
+					toolStripSeparator2.Visible = showWorkOfflineButton;
 					if (IsConnected) {
 						mWorkOfflineButton.Text = "Work Offline";
 					} else {

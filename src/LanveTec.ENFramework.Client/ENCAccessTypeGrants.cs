@@ -33,8 +33,8 @@ namespace LanveTec.ENFramework.Client
 		private XmlDocument GetAddPrivilegeCommand(ICollectionType collectionType, Key privilegeKey, ICollection grantee)
 		{
 			XmlDocument result = new XmlDocument();
-			XmlElement commands = XmlCommand.CreateCreateCommand(result, "accessTypeGrant", "end", this.Container);
-			XmlElement data = (XmlElement) commands.AppendChild(result.CreateElement("data"));
+			XmlElement createCommand = XmlCommand.CreateCreateCommand(result, "accessTypeGrant", "end", this.Container);
+			XmlElement data = (XmlElement) createCommand.AppendChild(result.CreateElement("data"));
 			data.SetAttribute("targetKey", ((IENKeyedObject)grantee).Key.ToString());
 			data.SetAttribute("privilegeKey", privilegeKey.ToString());
 			((IENObject)collectionType).AppendPath(data);

@@ -120,10 +120,10 @@ namespace LanveTec.ENFramework.Client
 			XmlNodeList contents = result.SelectNodes("*");
 			this.mContainerType.AppendConfigurationVersion(contents);
 			XmlElement child = (XmlElement)contents[1].SelectSingleNode(this.NodeName);
-			ENCCollectionContentType ent2 = new ENCCollectionContentType(this.mContainerType.Connection, this.mContainerType, (ENCCollectionType)targetType, child, this.NodeName);
-			this.mHashtable.Add(ent2.Key, ent2);
+			ENCCollectionContentType newContentType = new ENCCollectionContentType(this.mContainerType.Connection, this.mContainerType, (ENCCollectionType)targetType, child, this.NodeName);
+			this.mHashtable.Add(newContentType.Key, newContentType);
 			
-			return ent2;
+			return newContentType;
 		}
 
 		private string NodeName
@@ -174,11 +174,11 @@ namespace LanveTec.ENFramework.Client
 				result = null;
 				if (ct != null)
 				{
-					foreach (ICollectionContentType ent2 in this.mHashtable.Values)
+					foreach (ICollectionContentType contentType in this.mHashtable.Values)
 					{
-						if (ent2.TargetType == ct)
+						if (contentType.TargetType == ct)
 						{
-							result = ent2 as IENObject;
+							result = contentType as IENObject;
 							break;
 						}
 					}

@@ -132,23 +132,23 @@ namespace LanveTec.ENFramework.Client
 		/// <remarks>
 		/// If the item has an explicit index, it is used in preference to the supplied index
 		/// </remarks>
-		/// <param name="col">the item to cache</param>
+		/// <param name="item">the item to cache</param>
 		/// <param name="index">the index at which to cache the item</param>
 		/// <returns>the cached instance of the object</returns>
-		private T CacheIndexedItem(T col, int index)
+		private T CacheIndexedItem(T item, int index)
 		{
-			if (col.Key != null)
+			if (item.Key != null)
 			{
-				if (this.mItemsByKey.ContainsKey(col.Key))
+				if (this.mItemsByKey.ContainsKey(item.Key))
 				{
-					return this.mItemsByKey[col.Key];
+					return this.mItemsByKey[item.Key];
 				}
 				else
 				{
-					this.mItemsByKey.Add(col.Key, col);
+					this.mItemsByKey.Add(item.Key, item);
 				}
 			}
-			T ecol = col;
+			T ecol = item;
 			if (ecol is IENOrderedObject && index < 0)
 			{
 				index = ((IENOrderedObject)ecol).Index;

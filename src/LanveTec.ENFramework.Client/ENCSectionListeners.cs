@@ -25,14 +25,14 @@ namespace LanveTec.ENFramework.Client
 			((ENCCollection)this.HostContainer.Collection).AppendCreateVersionCommand(document, "Add section listener \"" + name + "\"", false);
 
 			XmlElement element = LanveTec.ENFramework.Client.XmlCommand.CreateCreateCommand(document, "sectionListener", "end", this.HostContainer);
-			XmlElement element2 = (XmlElement) element.AppendChild(document.CreateElement("data"));
-			element2.SetAttribute("name", name);
-			element2.SetAttribute("storageProgID", progID);
+			XmlElement dataElement = (XmlElement) element.AppendChild(document.CreateElement("data"));
+			dataElement.SetAttribute("name", name);
+			dataElement.SetAttribute("storageProgID", progID);
 			
 
 			if (position > 0)
 			{
-				element2.SetAttribute("position", position.ToString());
+				dataElement.SetAttribute("position", position.ToString());
 			}
 			return document;
 		}

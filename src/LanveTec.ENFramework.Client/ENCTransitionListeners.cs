@@ -35,8 +35,8 @@ namespace LanveTec.ENFramework.Client
 		{
 			XmlDocument doc = new XmlDocument();
 			((ENCCollectionType)HostContainer.Collection).AppendCreateVersionCommand(doc, "Add transition listener \"" + name + "\"", false);
-			XmlElement container = XmlCommand.CreateCreateCommand(doc, "transitionListener", "end", HostContainer);
-			XmlElement data = (XmlElement)container.AppendChild(doc.CreateElement("data"));
+			XmlElement createCommand = XmlCommand.CreateCreateCommand(doc, "transitionListener", "end", HostContainer);
+			XmlElement data = (XmlElement)createCommand.AppendChild(doc.CreateElement("data"));
 			data.SetAttribute("name", name);
 			data.SetAttribute("storageProgID", progID);
 			if (position > 0)

@@ -16,16 +16,16 @@ namespace LanveTec.ENFramework.Client
 		internal ENCTransitionTypeGrant(ENCCollection container, string nodeName, XmlElement contents) : base(container, nodeName, contents)
 		{
 			mTransitionType = null;
-			XmlElement transitionType = (XmlElement)contents.SelectSingleNode("collectionType");
+			XmlElement collectionTypeElement = (XmlElement)contents.SelectSingleNode("collectionType");
 			ICollectionType ct = null;
-			if (transitionType != null && transitionType.HasAttribute("key"))
+			if (collectionTypeElement != null && collectionTypeElement.HasAttribute("key"))
 			{
-				ct = this.Container.Connection.CollectionTypes[new Key(transitionType.GetAttribute("key"))] as ICollectionType;
+				ct = this.Container.Connection.CollectionTypes[new Key(collectionTypeElement.GetAttribute("key"))] as ICollectionType;
 			}
 			if (ct != null)
 			{
 				IState state;
-				XmlNode xn = transitionType.SelectSingleNode("state/@key");
+				XmlNode xn = collectionTypeElement.SelectSingleNode("state/@key");
 				state = null;
 				if (xn != null)
 				{
@@ -35,7 +35,7 @@ namespace LanveTec.ENFramework.Client
 					throw new FrameworkException("there is no state key specified");
 				if (state != null)
 				{
-					xn = transitionType.SelectSingleNode("state/transitionType/@key");
+					xn = collectionTypeElement.SelectSingleNode("state/transitionType/@key");
 					if (xn != null)
 					{
 						this.mTransitionType = state.TransitionTypes[new Key(xn.InnerText)] as ITransitionType;

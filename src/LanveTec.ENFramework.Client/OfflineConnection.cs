@@ -1534,9 +1534,9 @@ namespace LanveTec.ENFramework.Client
                     collectionElement.SetAttribute("ownerKey", mConnection.LoggedInUserKey.ToString());
                 }
                 AppendCollectionRootData(collectionElement, n);
-                int neoOfflineKey = int.Parse(collectionElement.GetAttribute("offlineKey"));
-                SaveCollectionData(neoOfflineKey, n);
-                SaveInboxData(neoOfflineKey, n);
+                int newOfflineKey = int.Parse(collectionElement.GetAttribute("offlineKey"));
+                SaveCollectionData(newOfflineKey, n);
+                SaveInboxData(newOfflineKey, n);
 
             }
             mConnection.EndStatus(status);
@@ -1838,9 +1838,9 @@ namespace LanveTec.ENFramework.Client
 
         private XmlDocument SaveRootData(XmlElement dataNode)
         {
-            XmlDocument coldest = new XmlDocument();
-            coldest.AppendChild(coldest.CreateElement(dataNode.Name));
-            XmlElement oCollection = coldest.DocumentElement;
+            XmlDocument rootDataDocument = new XmlDocument();
+            rootDataDocument.AppendChild(rootDataDocument.CreateElement(dataNode.Name));
+            XmlElement oCollection = rootDataDocument.DocumentElement;
             foreach (XmlAttribute a in dataNode.Attributes)
             {
                 oCollection.SetAttribute(a.Name, a.Value);
@@ -1854,15 +1854,15 @@ namespace LanveTec.ENFramework.Client
                     case "noteSections":
                         break;
                     case "sectionSetView":
-                        XmlElement oElement = (XmlElement)oCollection.AppendChild(coldest.CreateElement("sectionSetView"));
+                        XmlElement oElement = (XmlElement)oCollection.AppendChild(rootDataDocument.CreateElement("sectionSetView"));
                         oElement.SetAttribute("offline", XmlConvert.ToString(true));
                         break;
                     default:
-                        oCollection.AppendChild(coldest.ImportNode(grandchild, true));
+                        oCollection.AppendChild(rootDataDocument.ImportNode(grandchild, true));
                         break;
                 }
             }
-            return coldest;
+            return rootDataDocument;
         }
 
         internal XmlElement LoadSectionSetElement(ENCCollection collection)
@@ -2184,9 +2184,9 @@ namespace LanveTec.ENFramework.Client
 				cmd.SetAttribute("depth", RetrieveData.EDepth.startup.ToString());
 				container = (XmlElement)cmd.AppendChild(src.CreateElement("collection"));
 				container.SetAttribute("key", rec.Key.ToString());
-				XmlElement stuff = mConnection.DoCommands(src);
+				XmlElement results = mConnection.DoCommands(src);
 				colDict.Remove(rec.Key.ToString());
-				colDict.Add(rec.Key.ToString(), (XmlElement)stuff.SelectSingleNode("getData/collection"));
+				colDict.Add(rec.Key.ToString(), (XmlElement)results.SelectSingleNode("getData/collection"));
 			}
 		}
 
@@ -2360,10 +2360,10 @@ namespace LanveTec.ENFramework.Client
         {
 			XmlDocument doc = new XmlDocument();
 			XmlElement root = (XmlElement)doc.AppendChild(doc.CreateElement("collection"));
-            XmlNode objectElement = n.SelectSingleNode("inBox|inbox");
-			if (objectElement != null)
+            XmlNode inboxElement = n.SelectSingleNode("inBox|inbox");
+			if (inboxElement != null)
             {
-				root.AppendChild(doc.ImportNode(objectElement, true));
+				root.AppendChild(doc.ImportNode(inboxElement, true));
 				CheckCollectionFolderPath(offlineKey);
 				doc.Save(GetCollectionInboxPath(offlineKey));
             }
@@ -2544,12 +2544,12 @@ namespace LanveTec.ENFramework.Client
 			return doc.DocumentElement;
 		}
 
-		internal void SavePersonParameters(Dictionary<string, string> mPersonParameters)
+		internal void SavePersonParameters(Dictionary<string, string> personParameters)
 		{
 			XmlDocument doc = new XmlDocument();
 			XmlElement personParametersElement = doc.CreateElement("personParameters");
 			doc.AppendChild(personParametersElement);
-			foreach (KeyValuePair<string, string> parameter in mPersonParameters)
+			foreach (KeyValuePair<string, string> parameter in personParameters)
 			{
 				XmlElement parameterElement = doc.CreateElement("personParameter");
 				personParametersElement.AppendChild(parameterElement);
@@ -2559,10 +2559,10 @@ namespace LanveTec.ENFramework.Client
             doc.Save(PersonParametersPath);
 		}
 
-        internal void SavePersonParameters(XmlElement globalsElement)
+        internal void SavePersonParameters(XmlElement personParametersElement)
         {
 			XmlDocument doc = new XmlDocument();
-			doc.AppendChild(doc.ImportNode(globalsElement, true));
+			doc.AppendChild(doc.ImportNode(personParametersElement, true));
             CheckPersonFolderPath();
 			doc.Save(PersonParametersPath);
         }

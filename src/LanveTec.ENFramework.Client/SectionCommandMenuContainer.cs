@@ -27,16 +27,16 @@ namespace LanveTec.ENFramework.Client
       object sender,
       EventArgs e )
     {
-      ToolStripMenuItem menuStripToolItem = (ToolStripMenuItem)sender;
-      ToolStripItem menuStrip = menuStripToolItem.OwnerItem;
-      ICommand command = (ICommand)menuStrip.Tag;
+      ToolStripMenuItem menuItem = (ToolStripMenuItem)sender;
+      ToolStripItem commandMenu = menuItem.OwnerItem;
+      ICommand command = (ICommand)commandMenu.Tag;
       try
       {
-        mSectionSetView.DoSubcommandTask(command, menuStripToolItem.Text, menuStripToolItem.Enabled, menuStripToolItem.Checked, menuStripToolItem.Tag);
+        mSectionSetView.DoSubcommandTask(command, menuItem.Text, menuItem.Enabled, menuItem.Checked, menuItem.Tag);
       }
       catch (Exception exception)
       {
-        ErrorReport.Show(exception, menuStripToolItem.Text, mSectionSetView.SectionSet.Connection);
+        ErrorReport.Show(exception, menuItem.Text, mSectionSetView.SectionSet.Connection);
       }
     }
 

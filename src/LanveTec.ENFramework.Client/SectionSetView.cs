@@ -978,37 +978,37 @@ namespace LanveTec.ENFramework.Client
 			}
 		}
 
-		private string GetMaxWidthFormToolLabel(string p, Graphics g, float maxUnsplitWidth)
+		private string GetMaxWidthFormToolLabel(string label, Graphics g, float maxUnsplitWidth)
 		{
-			float width = g.MeasureString(p, this.mNewDefaultSectionButton.Font).Width, maxWidth = -1;
+			float width = g.MeasureString(label, this.mNewDefaultSectionButton.Font).Width, splitIndex = -1;
 			if (width < maxUnsplitWidth)
-				return p;
-			for (int i = 1; i < p.Length - 1; i++)
+				return label;
+			for (int i = 1; i < label.Length - 1; i++)
 			{
-				if (p[i] == ' ')
+				if (label[i] == ' ')
 				{
-					string left = p.Substring(0, i);
-					string right = p.Substring(i + 1);
+					string left = label.Substring(0, i);
+					string right = label.Substring(i + 1);
 					float width1 = g.MeasureString(left, this.mNewDefaultSectionButton.Font).Width;
 					float width2 = g.MeasureString(right, this.mNewDefaultSectionButton.Font).Width;
 					if (width1 < width && width2 < width)
 					{
-						maxWidth = i;
+						splitIndex = i;
 						if (width1 < width2)
 							width = width2;
 						else
 							width = width1;
 					}
 				}
-				else if (p[i] == '/' || p[i] == '-')
+				else if (label[i] == '/' || label[i] == '-')
 				{
-					string left = p.Substring(0, i + 1);
-					string right = p.Substring(i + 1);
+					string left = label.Substring(0, i + 1);
+					string right = label.Substring(i + 1);
 					float width1 = g.MeasureString(left, this.mNewDefaultSectionButton.Font).Width;
 					float width2 = g.MeasureString(right, this.mNewDefaultSectionButton.Font).Width;
 					if (width1 < width && width2 < width)
 					{
-						maxWidth = i;
+						splitIndex = i;
 						if (width1 < width2)
 							width = width2;
 						else
@@ -1016,22 +1016,22 @@ namespace LanveTec.ENFramework.Client
 					}
 				}
 			}
-			if (maxWidth != -1)
+			if (splitIndex != -1)
 			{
 				string left, right;
-				if (p[(int)maxWidth] == ' ')
+				if (label[(int)splitIndex] == ' ')
 				{
-					left = p.Substring(0, (int)maxWidth);
-					right = p.Substring((int)maxWidth + 1);
+					left = label.Substring(0, (int)splitIndex);
+					right = label.Substring((int)splitIndex + 1);
 				}
 				else
 				{
-					left = p.Substring(0, (int)maxWidth + 1);
-					right = p.Substring((int)maxWidth + 1);
+					left = label.Substring(0, (int)splitIndex + 1);
+					right = label.Substring((int)splitIndex + 1);
 				}
 				return left + "\n" + right;
 			}
-			return p;
+			return label;
 		}
 
 		private void AddFormControls()
@@ -1403,7 +1403,7 @@ namespace LanveTec.ENFramework.Client
 						mDuplicateMenu.Enabled = request.Response;
 					}
 					mPasteMenu.Enabled = System.Windows.Forms.Clipboard.ContainsText() && this.mSectionSet != null && ((ENCSectionSet)this.mSectionSet).CanAddSection(null);
-					mMoveUpMenu.Enabled = CanMoveUpPage();
+					mMoveUpMenu.Enabled = CanMoveUpSection();
 					mMoveDownMenu.Enabled = CanMoveDownSection();
 				}
 				//add and update submenus, if necessary
@@ -1657,8 +1657,8 @@ namespace LanveTec.ENFramework.Client
 		}
 		#endregion
 
-		#region CanMoveUpPage
-		private bool CanMoveUpPage()
+		#region CanMoveUpSection
+		private bool CanMoveUpSection()
 		{
 			ISection section = this.SelectedSection;
 			if (section != null && section.IsEditable && ((ENCSectionSet)this.mSectionSet).IsEditable(null))
@@ -2594,16 +2594,16 @@ namespace LanveTec.ENFramework.Client
 		private void tabPage_Validating(object sender, CancelEventArgs e)
 		{
 			TabPage tabPage = (TabPage)sender;
-			SectionView recordBarSectionView;
+			SectionView sectionView;
 			foreach (object obj in tabPage.Controls)
 			{
 				if (obj is SectionView)
 				{
-					recordBarSectionView = (SectionView)obj;
+					sectionView = (SectionView)obj;
 					if (mSuppressValidateSection == 0)
 						try
 						{
-							recordBarSectionView.ValidateData();
+							sectionView.ValidateData();
 						}
 						catch (Exception error)
 						{
@@ -2653,12 +2653,12 @@ namespace LanveTec.ENFramework.Client
 				TabPage tabPage = mTabStrip.TabPages[mDisplayedIndex];
 				if (tabPage.Tag != null)
 				{
-					SectionView recordBarSectionView = (SectionView)tabPage.Tag;
-					if (recordBarSectionView.Section != null)
+					SectionView sectionView = (SectionView)tabPage.Tag;
+					if (sectionView.Section != null)
 					{
 						try
 						{
-							SectionCancelEventArgs request = new SectionCancelEventArgs(recordBarSectionView.Section);
+							SectionCancelEventArgs request = new SectionCancelEventArgs(sectionView.Section);
 							this.OnSectionLeaving(request);
 							if (request.Cancel)
 							{
@@ -2689,13 +2689,13 @@ namespace LanveTec.ENFramework.Client
 				this.RemoveFormControls();
 
 				// remove old section controls
-				SectionView recordBarSectionView;
+				SectionView sectionView;
 				foreach (TabPage tabPage in mTabStrip.TabPages)
 				{
 					if (tabPage.Tag is SectionView)
 					{
-						recordBarSectionView = (SectionView)tabPage.Tag;
-						recordBarSectionView.Dispose();
+						sectionView = (SectionView)tabPage.Tag;
+						sectionView.Dispose();
 						tabPage.Tag = null;
 					}
 				}
@@ -2705,9 +2705,9 @@ namespace LanveTec.ENFramework.Client
 				{
 					if (this.SelectedView == null)
 					{
-						recordBarSectionView = this.CreateSectionView();
-						this.mTabStrip.SelectedTab.Tag = recordBarSectionView;
-						this.mTabStrip.SelectedTab.Controls.Add(recordBarSectionView);
+						sectionView = this.CreateSectionView();
+						this.mTabStrip.SelectedTab.Tag = sectionView;
+						this.mTabStrip.SelectedTab.Controls.Add(sectionView);
 					}
 					if (this.SelectedView != null)
 					{
