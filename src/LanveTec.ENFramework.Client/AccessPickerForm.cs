@@ -162,7 +162,7 @@ namespace LanveTec.ENFramework.Client
 					{
 						try
 						{
-							((ENCAccessStateGrants)this.collection.AccessStateGrants).Add(ist, new Key(2), target);
+							((ENCAccessStateGrants)this.collection.AccessStateGrants).Add(ist, new Key((int)CoreObjectsPrivilege.Read), target);
 						}
 						catch (Exception ex)
 						{
@@ -177,7 +177,7 @@ namespace LanveTec.ENFramework.Client
 					{
 						try
 						{
-							((ENCAccessTypeGrants)this.collection.AccessTypeGrants).Add(ict, new Key(2), target);
+							((ENCAccessTypeGrants)this.collection.AccessTypeGrants).Add(ict, new Key((int)CoreObjectsPrivilege.Read), target);
 						}
 						catch (Exception ex)
 						{
@@ -190,7 +190,7 @@ namespace LanveTec.ENFramework.Client
 				{
 					try
 					{
-						((ENCCollectionGrants)this.collection.CollectionGrants).Add(new Key(2), target);
+						((ENCCollectionGrants)this.collection.CollectionGrants).Add(new Key((int)CoreObjectsPrivilege.Read), target);
 					}
 					catch (Exception ex)
 					{

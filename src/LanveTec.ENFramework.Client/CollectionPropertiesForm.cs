@@ -472,7 +472,7 @@ namespace LanveTec.ENFramework.Client
                     {
                         try
                         {
-                            ((ENCCollectionGrants)((ENCCollection)mCollection).CollectionGrants).Add(new Key(2), selected);
+                            ((ENCCollectionGrants)((ENCCollection)mCollection).CollectionGrants).Add(new Key((int)CoreObjectsPrivilege.Read), selected);
                         }
                         catch (Exception ex)
                         {

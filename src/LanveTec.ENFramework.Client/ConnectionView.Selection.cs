@@ -419,7 +419,7 @@ namespace LanveTec.ENFramework.Client
                     throw new FileNotFoundException("no application could be found to open \"" + filename + "\"");
                 }
                 // open the content
-                ret = SafeNativeMethods.ShellExecute(this.Handle, "open", exec, url, parms, 1 /*SW_SHOWNORMAL */);
+                ret = SafeNativeMethods.ShellExecute(this.Handle, "open", exec, url, parms, SW_SHOWNORMAL);
                 if (ret.ToInt64() <= 32L)
                 {
                     throw new InvalidOperationException(string.Format("opening file \"{0}\" failed", filename));
@@ -815,7 +815,7 @@ namespace LanveTec.ENFramework.Client
             {
                 throw new System.ArgumentException("the source object is not a recognized type to be dropped", "srcObj");
             }
-            if ((modifierKeyMask & 44) == 8)
+            if ((modifierKeyMask & (int)(ModifierKeyMask.Shift | ModifierKeyMask.Ctrl | ModifierKeyMask.Alt)) == (int)ModifierKeyMask.Ctrl)
             {
                 if (srcIsRef)
                 {
@@ -849,7 +849,7 @@ namespace LanveTec.ENFramework.Client
                     return DragDropEffects.None;
                 }
             }
-            else if ((modifierKeyMask & 44) == 12)
+            else if ((modifierKeyMask & (int)(ModifierKeyMask.Shift | ModifierKeyMask.Ctrl | ModifierKeyMask.Alt)) == (int)(ModifierKeyMask.Shift | ModifierKeyMask.Ctrl))
             {
                 if (target.CanAddReference(srcCol) && IsConnected)
                 {
@@ -1048,14 +1048,14 @@ namespace LanveTec.ENFramework.Client
                 if ((mCollectionsView.SelectedObject is IReference) && !((IReference)mCollectionsView.SelectedObject).IsOriginal)
                 {
                     return (GetDropEffect(mCollectionsView.SelectedObject, mCollectionsView.ParentSelectedCollection,
-                          DragDropEffects.Copy, 8) == DragDropEffects.Link);
+                          DragDropEffects.Copy, (int)ModifierKeyMask.Ctrl) == DragDropEffects.Link);
                 }
                 else
                 {
                     return (mCollectionsView.SelectedObject is ICollection ||
                         mCollectionsView.SelectedObject is IReference)
                         && (GetDropEffect(mCollectionsView.SelectedObject, mCollectionsView.ParentSelectedCollection,
-                        DragDropEffects.None, 8) == DragDropEffects.Copy);
+                        DragDropEffects.None, (int)ModifierKeyMask.Ctrl) == DragDropEffects.Copy);
                 }
             }
         }

@@ -37,7 +37,7 @@ namespace LanveTec.ENFramework.Client
             }
 			if ( this.Container.PrivilegeLevel != PrivilegeLevel.Initial ) 
 			{
-				if ( this.Container.PrivilegeLevel != PrivilegeLevel.Granting || this.Container.State == null || !((ENCState) this.Container.State).CanWriterGrantRead || privilegeKey.Value != 2 ) 
+				if ( this.Container.PrivilegeLevel != PrivilegeLevel.Granting || this.Container.State == null || !((ENCState) this.Container.State).CanWriterGrantRead || privilegeKey.Value != (int)CoreObjectsPrivilege.Read ) 
 				{
 					throw new System.Security.SecurityException(string.Format("the currently logged in user does not have permission to change the privileges of {0}", this.Container.Description()));
 				}

@@ -68,7 +68,7 @@ namespace LanveTec.ENFramework.Client
 			{
 				if (this.Container.PrivilegeLevel != PrivilegeLevel.Writer || this.Container.State == null
 					|| ((ENCState)this.Container.State).CanWriterGrantRead == false
-					|| privilegeKey.Value != 2)
+					|| privilegeKey.Value != (int)CoreObjectsPrivilege.Read)
 				{
 					throw new SecurityException(string.Format("the currently logged in user does not have permission to change the privileges of {0}", this.Container.Description()));
 				}//if
