@@ -108,7 +108,7 @@ namespace LanveTec.ENFramework.Client
 
 		void RootDataPanel.Validate(IENRootObject obj)
 		{
-			ENCCollectionTypeIcon collTypeIcn = (ENCCollectionTypeIcon)((IENRootObject)obj);
+			ENCCollectionTypeIcon collTypeIcn = (ENCCollectionTypeIcon)obj;
 			MemoryStream stream = new MemoryStream(0);
 
 			if (this.mIconPickerCtl.Icon == null)
@@ -131,7 +131,7 @@ namespace LanveTec.ENFramework.Client
 
 		void RootDataPanel.SetupDataControls(IENRootObject obj)
 		{
-			ENCCollectionTypeIcon collTypeIcn = (ENCCollectionTypeIcon)((IENRootObject)obj);
+			ENCCollectionTypeIcon collTypeIcn = (ENCCollectionTypeIcon)obj;
 			this.mIconPickerCtl.Enabled = true;
 
 			String base64IconString = collTypeIcn.Icon;
@@ -151,7 +151,7 @@ namespace LanveTec.ENFramework.Client
 
 		bool RootDataPanel.IsDataChanged(IENRootObject obj)
 		{
-			ENCCollectionTypeIcon collTypeIcn = (ENCCollectionTypeIcon)((IENRootObject)obj);
+			ENCCollectionTypeIcon collTypeIcn = (ENCCollectionTypeIcon)obj;
 			return (!this.mIconPickerCtl.Saved);
 		}
 

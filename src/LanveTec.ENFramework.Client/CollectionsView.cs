@@ -580,7 +580,7 @@ namespace LanveTec.ENFramework.Client
 
 		private void LoadChildren(TreeNode rootNode)
 		{
-			ICollection collection = ((ICollection)Collection(rootNode));
+			ICollection collection = Collection(rootNode);
 			IList<IReference> children = collection.Children;
 			TreeNode child = rootNode.FirstNode;
 			TreeNode newNode, delNode;
@@ -1963,7 +1963,7 @@ namespace LanveTec.ENFramework.Client
 				if(col.Container == null && !(SelectedObject is IReference))
 					return col.IsDeletable || mConnection.LoggedInUserIsAdmin;
 				IReference reference = (IsRootSelected) ?
-					(IReference) col.Container : (IReference)SelectedObject;
+					col.Container : (IReference)SelectedObject;
 				ICollection parentCol = reference == null ? null : reference.Container;
 				if(parentCol == null)
 					return col.IsDeletable || mConnection.LoggedInUserIsAdmin;

@@ -250,7 +250,7 @@ namespace LanveTec.ENFramework.Client
             if (mCollectionsView.SelectedObject != null)
             {
                 XmlDocument doc = new XmlDocument();
-                XmlElement pathNode = (XmlElement)doc.CreateElement("object");
+                XmlElement pathNode = doc.CreateElement("object");
                 mCollectionsView.AppendSelectedPath(pathNode, false);
                 mBackHistory.Push((XmlElement)pathNode.FirstChild);
                 mForwardHistory.Clear();
@@ -725,7 +725,7 @@ namespace LanveTec.ENFramework.Client
             try
             {
                 XmlDocument doc = new XmlDocument();
-                XmlElement currentPath = (XmlElement)doc.CreateElement("object");
+                XmlElement currentPath = doc.CreateElement("object");
                 this.AppendSelectedPath(currentPath, false);
                 XmlElement path = mBackHistory.Peek();
                 ShowPath(path, false);
@@ -782,7 +782,7 @@ namespace LanveTec.ENFramework.Client
             try
             {
                 XmlDocument doc = new XmlDocument();
-                XmlElement currentPath = (XmlElement)doc.CreateElement("object");
+                XmlElement currentPath = doc.CreateElement("object");
                 this.AppendSelectedPath(currentPath, false);
                 XmlElement path = mForwardHistory.Peek();               
 

@@ -18,7 +18,7 @@ namespace LanveTec.ENFramework.Client
 			XmlElement collectionTypeNode = (XmlElement)contents.SelectSingleNode("collectionType");
 			if (collectionTypeNode != null && collectionTypeNode.HasAttribute("key"))
 			{
-				ICollectionType collectionType = (ICollectionType)this.Container.Connection.CollectionTypes[new Key(collectionTypeNode.GetAttribute("key"))];
+				ICollectionType collectionType = this.Container.Connection.CollectionTypes[new Key(collectionTypeNode.GetAttribute("key"))];
 				XmlElement stateNode = (XmlElement)collectionTypeNode.SelectSingleNode("state");
 				if (collectionType != null && stateNode != null && stateNode.HasAttribute("key"))
 				{

@@ -192,7 +192,7 @@ namespace LanveTec.ENFramework.Client
 			try
 			{
 				TransitionAddingEventArgs e = new TransitionAddingEventArgs(
-					this.mCollection, (ENCTransition)newTransition, data);
+					this.mCollection, newTransition, data);
 				((ENCTransitionType)transitionType).OnAddingTransition(e);
 				if (((CancelEventArgs)e).Cancel)
 					throw new OperationCanceledException();
@@ -212,7 +212,7 @@ namespace LanveTec.ENFramework.Client
 
 			this.mCollection.OnTransitionAdded();
 			TransitionAddedEventArgs addedEventArgs = new TransitionAddedEventArgs(
-				this.mCollection, (ENCTransition)newTransition, data);
+				this.mCollection, newTransition, data);
 			((ENCTransitionType)transitionType).OnAddedTransition(addedEventArgs);
 			((ENCConnection)Connection).OnActionAdded(this.mCollection);
 			return newTransition;

@@ -365,11 +365,11 @@ namespace LanveTec.ENFramework.Client
         {
           if (mCommandNodeList != null)
           {
-            mCommands = new ENCCommands((IConnection)Connection, (IAddinHostContainer)this, mCommandNodeList);
+            mCommands = new ENCCommands(Connection, this, mCommandNodeList);
             mCommandNodeList = null;
           }
           else
-            mCommands = new ENCCommands((IConnection)Connection, this, null);
+            mCommands = new ENCCommands(Connection, this, null);
         }
         return mCommands;
       }
@@ -383,11 +383,11 @@ namespace LanveTec.ENFramework.Client
         {
           if (formToolNodeList != null)
           {
-            formTools = new ENCFormTools((IConnection)Connection, "progID", this, formToolNodeList);
+            formTools = new ENCFormTools(Connection, "progID", this, formToolNodeList);
             formToolNodeList = null;
           }
           else
-            formTools = new ENCFormTools((IConnection)Connection, "progID", this, null);
+            formTools = new ENCFormTools(Connection, "progID", this, null);
         }
         return formTools;
       }

@@ -645,7 +645,7 @@ namespace LanveTec.ENFramework.Client
 				{
 					if (this.mCollectionTypeName != null)
 					{
-						this.mCollectionType = (ICollectionType)this.Connection.CollectionTypes[this.mCollectionTypeName];
+						this.mCollectionType = this.Connection.CollectionTypes[this.mCollectionTypeName];
 						if (this.mCollectionType == null)
 						{
 							throw new FrameworkException("the collection type name \"" + this.mCollectionTypeName + "\" is not recognized");
@@ -655,7 +655,7 @@ namespace LanveTec.ENFramework.Client
 					{
 						if (this.mCollectionTypeKey != null)
 						{
-							this.mCollectionType = (ICollectionType)this.Connection.CollectionTypes[this.mCollectionTypeKey];
+							this.mCollectionType = this.Connection.CollectionTypes[this.mCollectionTypeKey];
 							if (this.mCollectionType == null)
 							{
 								throw new FrameworkException("the collection type key " + this.mCollectionTypeKey.ToString() + " is not recognized");
@@ -1846,7 +1846,7 @@ namespace LanveTec.ENFramework.Client
 			if (source is ISectionType)
 				throw new InvalidOperationException("duplicating section types is not supported");
 
-			this.Connection.SaveCollection((ICollection)source);
+			this.Connection.SaveCollection(source);
 
 			StatusEventArgs statusArgs = this.Connection.StartStatus(string.Format("Duplicating {0}", ((IENObject)source).Description(DescriptionUsages.RefreshLabel)));
 			try

@@ -170,7 +170,7 @@ namespace LanveTec.ENFramework.Client
 			}
 			else if (whoseNode.Name == "name")
 			{
-				ICollectionType ct = this.mConnection.CollectionTypes[whoseNode.InnerText] as ICollectionType;
+				ICollectionType ct = this.mConnection.CollectionTypes[whoseNode.InnerText];
 				result = null;
 				if (ct != null)
 				{

@@ -14,8 +14,7 @@ namespace LanveTec.ENFramework.Client
 		#region IENOrderedNamedObjectFactory Members
 		protected override IAddinHost CreateENObject(XmlElement contents)
 		{
-			ENCCollectionListener result = new ENCCollectionListener((IAddinHostContainer)HostContainer, (ENCCollection)HostContainer.Collection, this, contents);
-			return result;
+			return new ENCCollectionListener(HostContainer, (ENCCollection)HostContainer.Collection, this, contents);
 		}
 		#endregion
 
@@ -40,7 +39,7 @@ namespace LanveTec.ENFramework.Client
 			ENCCollection collection = (ENCCollection)HostContainer.Collection;
 			collection.AppendConfigurationVersion(responses);
 			XmlElement newData = (XmlElement)responses[1].SelectSingleNode("collectionListener");
-			AddinHost target = new ENCCollectionListener((IAddinHostContainer)HostContainer, collection, this, newData);
+			AddinHost target = new ENCCollectionListener(HostContainer, collection, this, newData);
 			Add(target, target.Index);
 			return (LanveTec.Controls.IManagedObject)target;
 		}

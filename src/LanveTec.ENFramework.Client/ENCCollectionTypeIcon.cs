@@ -54,8 +54,7 @@ namespace LanveTec.ENFramework.Client
                 try
                 {
                     MemoryStream memoryStream = new MemoryStream(Convert.FromBase64String(this.mIcon));
-                    Image returnValue = Image.FromStream(memoryStream);
-                    return returnValue;
+                    return Image.FromStream(memoryStream);
                 }
                 catch (Exception)
                 {

@@ -86,7 +86,7 @@ namespace LanveTec.ENFramework.Client {
 				if (!this.mCol.ContainsKey(key))
 					throw new System.ArgumentException("the collection type key \"" + key + "\" is not recognized");
 				
-				return (ICollectionType) this.mCol[key];
+				return this.mCol[key];
 			}
 		}
 

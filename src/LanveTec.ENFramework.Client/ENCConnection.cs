@@ -1371,7 +1371,7 @@ namespace LanveTec.ENFramework.Client
 			}
 			if (!contentObject.IsEditable)
 			{
-				throw new InvalidOperationException("the " + ((IENObject)contentObject).Description((DescriptionUsages) (DescriptionUsages.None | DescriptionUsages.UseName)) + " can not be modified");
+				throw new InvalidOperationException("the " + ((IENObject)contentObject).Description(DescriptionUsages.None | DescriptionUsages.UseName) + " can not be modified");
 			}
 			collection.Grab();
 			collection.HasAttemptedSave = false;
@@ -1657,7 +1657,7 @@ namespace LanveTec.ENFramework.Client
 									string message = "";
 									foreach (IENContentObject obj in changeMonitorList)
 									{
-										message = message + obj.Description((DescriptionUsages) (DescriptionUsages.None | DescriptionUsages.UseName)) + "\n";
+										message = message + obj.Description(DescriptionUsages.None | DescriptionUsages.UseName) + "\n";
 									}
 									throw new FrameworkException("there is an infinite loop among changing content objects\n\n" + message);
 								}

@@ -206,7 +206,7 @@ namespace LanveTec.ENFramework.Client
 						ErrorReport.Write(ex, string.Format("Error Getting Tag for {0}", this.Description()), Connection);
 					}
 				}
-				return (IENField)mTag;
+				return mTag;
 			}
 		}
 

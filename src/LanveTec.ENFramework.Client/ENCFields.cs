@@ -40,7 +40,7 @@ namespace LanveTec.ENFramework.Client
 				{
 					if (index.HasAttribute("name"))
 					{
-						IField result = (IField)this[index.GetAttribute("name")];
+						IField result = this[index.GetAttribute("name")];
 						if (result == null)
 						{
 							throw new FrameworkException("the field name \"" + index.GetAttribute("name") + "\" is not recognized in the " + this.mSectionType.Description());
@@ -52,7 +52,7 @@ namespace LanveTec.ENFramework.Client
 					}
 					else if (index.HasAttribute("key"))
 					{
-						IField result = (IField)this[new Key(index.GetAttribute("key"))];
+						IField result = this[new Key(index.GetAttribute("key"))];
 						if (result == null)
 						{
 							throw new FrameworkException("the field key \"" + index.GetAttribute("key") + "\" is not recognized in the " + this.mSectionType.Description());

@@ -796,7 +796,7 @@ namespace LanveTec.ENFramework.Client
       }
       Dictionary<string, XmlElement> collectionDict =
         SaveOfflineCollections(
-        (XmlElement)offlineNode, RefreshClientTier, 
+        offlineNode, RefreshClientTier, 
         offlineCollections, newColDict);
       foreach (ENCCollection enCollection in mSectionTypes)
       {

@@ -103,8 +103,7 @@ namespace LanveTec.ENFramework.Client
 				{
 					try
 					{
-						ENCImplementation lObject = mDictionary.Values[int.Parse(whoseNode.InnerText) - 1];
-						return lObject;
+						return mDictionary.Values[int.Parse(whoseNode.InnerText) - 1];
 					}
 					catch (FormatException)
 					{

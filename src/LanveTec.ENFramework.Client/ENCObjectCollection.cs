@@ -148,10 +148,9 @@ namespace LanveTec.ENFramework.Client
 					this.mItemsByKey.Add(item.Key, item);
 				}
 			}
-			T ecol = item;
-			if (ecol is IENOrderedObject && index < 0)
+			if (item is IENOrderedObject && index < 0)
 			{
-				index = ((IENOrderedObject)ecol).Index;
+				index = ((IENOrderedObject)item).Index;
 			}
 			if (index < 0 && this.mCountInitialized)
 			{
@@ -159,10 +158,10 @@ namespace LanveTec.ENFramework.Client
 			}
 			if (index >= 0)
 			{
-				this.mItemsByIndex.Add(index, ecol);
+				this.mItemsByIndex.Add(index, item);
 			}
 
-			return ecol;
+			return item;
 		}
 
 		/// <summary>

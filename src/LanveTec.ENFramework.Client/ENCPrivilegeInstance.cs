@@ -173,7 +173,7 @@ namespace LanveTec.ENFramework.Client
 		/// <returns></returns>
 		public XmlElement AppendPath(XmlElement rootNode, bool isPersistent)
 		{
-			XmlElement returnValue = (XmlElement)rootNode.OwnerDocument.CreateElement(this.mNodeName);
+			XmlElement returnValue = rootNode.OwnerDocument.CreateElement(this.mNodeName);
 			this.AppendWhoseNode(returnValue);
 
 			((IENObject)this.Container).AppendPath(rootNode, isPersistent).AppendChild(returnValue);
@@ -290,7 +290,7 @@ namespace LanveTec.ENFramework.Client
 			XmlElement collectionTypeNode = (XmlElement)contents.SelectSingleNode("collectionType");
 			if (collectionTypeNode != null && collectionTypeNode.HasAttribute("key"))
 			{
-				this.collectionType = (LanveTec.ENFramework.ICollectionType)this.Container.Connection.CollectionTypes[new Key(collectionTypeNode.GetAttribute("key"))];
+				this.collectionType = this.Container.Connection.CollectionTypes[new Key(collectionTypeNode.GetAttribute("key"))];
 			}
 
 			if (this.collectionType == null)

@@ -115,7 +115,7 @@ namespace LanveTec.ENFramework.Client
 			
 			if (this.items.Contains(privilegeInstance))
 			{
-				this.items.Remove((IPrivilegeInstance)privilegeInstance);
+				this.items.Remove(privilegeInstance);
 			}
 			PrivilegeEventArgs eventArgs = new PrivilegeEventArgs(privilegeInstance);
 			if (mContainer as IConfigurationCollection == null)

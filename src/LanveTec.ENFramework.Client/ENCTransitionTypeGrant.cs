@@ -20,7 +20,7 @@ namespace LanveTec.ENFramework.Client
 			ICollectionType ct = null;
 			if (collectionTypeElement != null && collectionTypeElement.HasAttribute("key"))
 			{
-				ct = this.Container.Connection.CollectionTypes[new Key(collectionTypeElement.GetAttribute("key"))] as ICollectionType;
+				ct = this.Container.Connection.CollectionTypes[new Key(collectionTypeElement.GetAttribute("key"))];
 			}
 			if (ct != null)
 			{
@@ -38,7 +38,7 @@ namespace LanveTec.ENFramework.Client
 					xn = collectionTypeElement.SelectSingleNode("state/transitionType/@key");
 					if (xn != null)
 					{
-						this.mTransitionType = state.TransitionTypes[new Key(xn.InnerText)] as ITransitionType;
+						this.mTransitionType = state.TransitionTypes[new Key(xn.InnerText)];
 					}
 					else
 						throw new FrameworkException("there is no transitionType key specified");

@@ -296,7 +296,7 @@ namespace LanveTec.ENFramework.Client
 		                throw new FrameworkException( "the collection type is not specified" );
 		            }
 		            string ctName2 = NonNull.NonNullString(ctNode2.GetAttribute( "name" ));
-					ICollectionType ct = ((ICollectionTypes)parentCol.Connection.CollectionTypes)[ctName2];
+					ICollectionType ct = parentCol.Connection.CollectionTypes[ctName2];
 					bool isTemplate;
 					if (!collectionNode.HasAttribute("isTemplate"))
 					{
@@ -334,7 +334,7 @@ namespace LanveTec.ENFramework.Client
             }
             else
             {
-                ImportFileController.DoCommands(collection, (XmlElement)d.DocumentElement, new FileInfo(fileName).DirectoryName, dictionary);
+                ImportFileController.DoCommands(collection, d.DocumentElement, new FileInfo(fileName).DirectoryName, dictionary);
             }
 
             ((ENCConnection)collection.Connection).OnCollectionImportedFile(new CollectionEventArgs(collection));

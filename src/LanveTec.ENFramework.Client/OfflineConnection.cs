@@ -2019,7 +2019,7 @@ namespace LanveTec.ENFramework.Client
         {
             ENSortedList<int, IReference> result = new ENSortedList<int, IReference>();
             XmlElement referencesElement = LoadReferences();
-            XmlNodeList referenceNodes = referencesElement.SelectNodes(string.Format("offlineReference[@offlineCollectionKey=\"{0}\"]", ((ENCCollection) collection).OfflineKey.ToString()));
+            XmlNodeList referenceNodes = referencesElement.SelectNodes(string.Format("offlineReference[@offlineCollectionKey=\"{0}\"]", collection.OfflineKey.ToString()));
             foreach (XmlElement referenceElement in referenceNodes)
             {
                 if (referenceElement.SelectSingleNode("reference") != null)
@@ -2664,8 +2664,7 @@ namespace LanveTec.ENFramework.Client
             }
             else
             {
-                XmlCDataSection dataSectionQ = (XmlCDataSection)personFieldElement.ChildNodes[0];
-                return dataSectionQ.Data;
+                return ((XmlCDataSection)personFieldElement.ChildNodes[0]).Data;
             }
         }
 
@@ -2681,8 +2680,7 @@ namespace LanveTec.ENFramework.Client
             }
             else
             {
-                XmlCDataSection dataSectionQ = (XmlCDataSection)personFieldElement.ChildNodes[0];
-                dataSectionQ.Data = config;
+                ((XmlCDataSection)personFieldElement.ChildNodes[0]).Data = config;
             }
             personFieldConfigElement.OwnerDocument.Save(PersonFieldConfigPath);
         }

@@ -143,7 +143,7 @@ namespace LanveTec.ENFramework.Client
 		{
 			if (this.SectionSet != null)
 			{
-				((ENCConnection)this.Connection).SaveCollection((ICollection)this.SectionSet.Collection);
+				((ENCConnection)this.Connection).SaveCollection(this.SectionSet.Collection);
 			}
 		}
 

@@ -1234,7 +1234,7 @@ namespace LanveTec.ENFramework.Client
 					//fix the label on the tab strip if it isn't named correctly
 					if (this.mSectionSet != null && this.mSectionSet.Container is ISectionType
 						&& mTabStrip.SelectedTab != null)
-						mTabStrip.SelectedTab.Text = ((ISection)this.mSectionSet[index]).Name.Replace("&", "&&");
+						mTabStrip.SelectedTab.Text = this.mSectionSet[index].Name.Replace("&", "&&");
 				}
 				else
 					this.ChangedRecordBarValue(index);
@@ -1544,7 +1544,7 @@ namespace LanveTec.ENFramework.Client
 			}
 			else
 			{
-				ISection curSection = (ISection)this.mSectionSet[selectedIndex];
+				ISection curSection = this.mSectionSet[selectedIndex];
 				mInValidateRecordBarList = true;
 				if (mCurSectionCombo.Items.Count == mSectionSet.Count)
 				{

@@ -54,7 +54,7 @@ namespace LanveTec.ENFramework.Client
 			this.mIconNameListBox.Items.Add("[None]");
 			foreach (string key in this.mCollectionImageList.ImageNames)
 			{
-				this.mIconNameListBox.Items.Add(key, key, (int)(this.mCollectionImageList.GetCollectionImageIndex(key)));
+				this.mIconNameListBox.Items.Add(key, key, this.mCollectionImageList.GetCollectionImageIndex(key));
 			}
 			this.mIconNameListBox.AutoResizeColumns(ColumnHeaderAutoResizeStyle.ColumnContent);
 			ListViewItem item;

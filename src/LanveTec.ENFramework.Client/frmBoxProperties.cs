@@ -956,7 +956,7 @@ namespace LanveTec.ENFramework.Client
 			{
 				using (frmCollectionConfiguration f = new frmCollectionConfiguration())
 				{
-					((ENCConnection)(object)mBox.Connection).InitializeFormControlIcon(f);
+					((ENCConnection)mBox.Connection).InitializeFormControlIcon(f);
 					f.RootContainer = mBox;
 					f.Text = "Box Configuration";
 					this.BoxArea.SuspendBoxPropertiesActivation = true;
