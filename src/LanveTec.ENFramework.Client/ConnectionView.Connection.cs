@@ -462,23 +462,17 @@ namespace LanveTec.ENFramework.Client
             }
             catch (LanveTec.ENFramework.ConnectionException)
             {
-                if (mConnection != null)
-                    RemoveDelegates((ENCConnection)mConnection);
-                mConnection = null;
+                DropFailedConnection();
                 throw;
             }
             catch (OperationCanceledException)
             {
-                if (mConnection != null)
-                    RemoveDelegates((ENCConnection)mConnection);
-                mConnection = null;
+                DropFailedConnection();
                 throw;
             }
             catch (Exception ex)
             {
-                if (mConnection != null)
-                    RemoveDelegates((ENCConnection)mConnection);
-                mConnection = null;
+                DropFailedConnection();
                 throw FrameworkException.Propagate("an error occurred while " + actionDescription + ": " + ex.Message, ex);
             }
         }

@@ -18,6 +18,14 @@ namespace LanveTec.ENFramework.Client
     public partial class ConnectionView : System.Windows.Forms.UserControl, ICollectionView, ISectionView, ISectionCellView
     {
 
+        // Forgets a connection that failed to open, and the delegates the view added to it
+        private void DropFailedConnection()
+        {
+            if (mConnection != null)
+                RemoveDelegates((ENCConnection)mConnection);
+            mConnection = null;
+        }
+
         // Removes delegates from the connection object
         private void RemoveDelegates(ENCConnection connection)
         {
@@ -211,23 +219,17 @@ namespace LanveTec.ENFramework.Client
             }
             catch (ConnectionException)
             {
-                if (mConnection != null)
-                    RemoveDelegates((ENCConnection)mConnection);
-                mConnection = null;
+                DropFailedConnection();
                 throw;
             }
             catch (OperationCanceledException)
             {
-                if (mConnection != null)
-                    RemoveDelegates((ENCConnection)mConnection);
-                mConnection = null;
+                DropFailedConnection();
                 throw;
             }
             catch (Exception exc)
             {
-                if (mConnection != null)
-                    RemoveDelegates((ENCConnection)mConnection);
-                mConnection = null;
+                DropFailedConnection();
                 throw FrameworkException.Propagate("an error occurred while " + action + ": " + exc.Message, exc);
             }
             finally
