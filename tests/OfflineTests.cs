@@ -115,5 +115,27 @@ namespace LanveTec.ENFramework.Client.Tests
 				Assert.Contains("My experiment", connection.LoggedInUserHomeCollection.Children.Select(r => r.Name));
 			}
 		}
+
+		[Fact]
+		public void TheOfflineStoreTellsPasswordsApartByEveryLetter()
+		{
+			string config = LoginTests.NewNotebookPath();
+			string dbGuid;
+			using (ClientContainerForm form = new ClientContainerForm())
+				dbGuid = WorkOffline(form, config).DBGuid;
+			XmlDocument notebook = new XmlDocument();
+			notebook.Load(config);
+			((XmlElement)notebook.SelectSingleNode("//person[@loginID='user']")).SetAttribute("password", "grüße");
+			notebook.Save(config);
+			using (ClientContainerForm form = new ClientContainerForm())
+				form.ConnectionView.OpenCentralConnection(dbGuid, null, config, "user", "grüße", LogModes.NonInteractive);
+
+			using (ClientContainerForm form = new ClientContainerForm())
+			{
+				Assert.Throws<ConnectionException>(() => form.ConnectionView.OpenOfflineConnection(dbGuid, null, config, "user", "grøße", LogModes.NonInteractive));
+				form.ConnectionView.OpenOfflineConnection(dbGuid, null, config, "user", "grüße", LogModes.NonInteractive);
+				Assert.False(((ENCConnection)form.ConnectionView.Connection).IsConnected);
+			}
+		}
 	}
 }

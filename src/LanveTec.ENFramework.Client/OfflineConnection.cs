@@ -444,16 +444,16 @@ namespace LanveTec.ENFramework.Client
                 personElement = peopleElement.OwnerDocument.CreateElement("person");
                 personElement.SetAttribute("key", person.Key.ToString());
                 personElement.SetAttribute("loginID", person.UserName.ToUpperInvariant());
-                personElement.SetAttribute("password", GetHash(password.ToUpperInvariant()));
+                personElement.SetAttribute("password", GetSaltedHash(password.ToUpperInvariant()));
                 personElement.SetAttribute("homeKey", ((ENCPerson)person).HomeCollectionKey.ToString());
                 peopleElement.AppendChild(personElement);
                 SavePeople();
             }
             else if (personElement.GetAttribute("loginID") != person.UserName.ToUpperInvariant() ||
-                personElement.GetAttribute("password") != GetHash(password.ToUpperInvariant()))
+                !IsSaltedHashOf(personElement.GetAttribute("password"), password.ToUpperInvariant()))
             {
                 personElement.SetAttribute("loginID", person.UserName.ToUpperInvariant());
-                personElement.SetAttribute("password", GetHash(password.ToUpperInvariant()));
+                personElement.SetAttribute("password", GetSaltedHash(password.ToUpperInvariant()));
                 SavePeople();
             }
 
@@ -483,7 +483,7 @@ namespace LanveTec.ENFramework.Client
 
         private string GetHash(string password)
         {
-            byte[] plainBytes = System.Text.Encoding.ASCII.GetBytes(password.ToCharArray());
+            byte[] plainBytes = System.Text.Encoding.UTF8.GetBytes(password.ToCharArray());
             SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider();
             byte[] hash = sha1.ComputeHash(plainBytes);
             StringBuilder builder = new StringBuilder();
@@ -492,6 +492,33 @@ namespace LanveTec.ENFramework.Client
                 builder.Append(b.ToString("X2"));
             }
             return builder.ToString();
+        }
+
+        private const int kHashIterations = 10000;
+
+        // the hash that SetPerson stores, "salt:hash"; GetHash gives what stores written before it hold
+        private string GetSaltedHash(string password)
+        {
+            byte[] salt = new byte[16];
+            using (RandomNumberGenerator random = RandomNumberGenerator.Create())
+            {
+                random.GetBytes(salt);
+            }
+            return GetSaltedHash(password, salt);
+        }
+
+        private string GetSaltedHash(string password, byte[] salt)
+        {
+            using (Rfc2898DeriveBytes pbkdf2 = new Rfc2898DeriveBytes(password, salt, kHashIterations, HashAlgorithmName.SHA256))
+            {
+                return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(pbkdf2.GetBytes(32));
+            }
+        }
+
+        private bool IsSaltedHashOf(string hash, string password)
+        {
+            int separator = hash.IndexOf(':');
+            return separator > 0 && hash == GetSaltedHash(password, Convert.FromBase64String(hash.Substring(0, separator)));
         }
 
         internal void Mirror(IReference reference, bool isReconciling)
@@ -972,7 +999,8 @@ namespace LanveTec.ENFramework.Client
                 throw new ConnectionException(string.Format("the login ID \"{0}\" is not recognized offline", username));
             }
             if (personElement.GetAttribute("password") != GetHash(password)
-                && personElement.GetAttribute("password") != GetHash(password.ToUpperInvariant()))
+                && personElement.GetAttribute("password") != GetHash(password.ToUpperInvariant())
+                && !IsSaltedHashOf(personElement.GetAttribute("password"), password.ToUpperInvariant()))
             {
                 throw new ConnectionException("invalid Login ID/password; logon denied");
             }
